@@ -1,0 +1,16 @@
+#pragma warning disable 1591
+
+namespace selrorex.Droid {
+    
+    
+    /// <summary>
+    /// Class containing all pre-compiled resource IDs.
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+    public partial class Resource {
+        
+        static Resource() {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}
