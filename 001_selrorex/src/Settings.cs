@@ -22,8 +22,8 @@ namespace selrorex
     /// </summary>
     public static class Settings
     {
-        public const string APIUrlTest = "https://apitest.backend.example";
-        public const string APIUrl = "https://apiv2.backend.example";
+        public static readonly string APIUrlTest = Environment.GetEnvironmentVariable("SELROREX_API_URL_TEST") ?? "https://apitest.backend.example";
+        public static readonly string APIUrl = Environment.GetEnvironmentVariable("SELROREX_API_URL") ?? "https://apiv2.backend.example";
 
         public static bool ReLogin { get; set; } = false;
 

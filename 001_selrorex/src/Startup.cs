@@ -43,6 +43,7 @@ namespace selrorex
             // The database must be initialised before CheckMessages reads the interval setting
             // from it.
             await serviceProvider.GetService<ISqLiteDatabase>().Init();
+            await serviceProvider.GetService<ISqLiteDatabase>().InitDB();
             
             await CheckMessages();
 

@@ -6,6 +6,7 @@ using Xamarin.Essentials;
 using selrorex.Code;
 using selrorex.Models;
 using selrorex.Services;
+using selrorex.Views;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;

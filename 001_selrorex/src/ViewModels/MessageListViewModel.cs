@@ -134,7 +134,7 @@ namespace selrorex.ViewModels
                             case "SENDDBLOG":
                             case "SENDLOG":
                                 _problem.ProblemInfo = "Automatyczna odpowiedź na żądanie logów";
-                                SendFileRequest sendFile = await _problem.prepareSendFile(sendLog: true, sendPhotos: false);
+                                SendFileRequest sendFile = await _problem.prepareSendFile(includeProblem: true, includePhoto: false);
                                 // The upload is queued on the main thread and not awaited, so this
                                 // loop carries on before the file is sent. DoNotCheckMail is
                                 // raised for the time of the upload and cleared afterwards.
@@ -156,7 +156,7 @@ namespace selrorex.ViewModels
                                 continue;
                             case "SENDALL":
                                 _problem.ProblemInfo = "Automatyczna odpowiedź na żądanie logów i zdjęć";
-                                sendFile = await _problem.prepareSendFile(sendLog: true, sendPhotos: true);
+                                sendFile = await _problem.prepareSendFile(includeProblem: true, includePhoto: true);
                                 Device.BeginInvokeOnMainThread(async () =>
                                 {
                                     Startup.DoNotCheckMail = true;

@@ -1,6 +1,5 @@
 using Plugin.SimpleAudioPlayer;
 using selrorex.ViewModels;
-using Xamarin.CommunityToolkit.Core;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -8,6 +7,8 @@ namespace selrorex.Views
 {
     public partial class AddPicturePage : ContentPage
     {
+        AddPictureViewModel ViewModel;
+
         public AddPicturePage()
         {
             InitializeComponent();

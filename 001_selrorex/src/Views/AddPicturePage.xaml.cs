@@ -7,20 +7,12 @@ using Xamarin.Essentials;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using ExifLibrary;
-using selrorex.Helpers;
-using selrorex.Common;
 
 namespace selrorex.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddPicturePage : ContentPage
     {
-        public AddPicturePage()
-        {
-            InitializeComponent();
-            BindingContext = Startup.ServiceProvider.GetService<AddPictureViewModel>();
-        }
-
         /// <summary>
         /// Runs on every appearance, not only the first.
         /// </summary>

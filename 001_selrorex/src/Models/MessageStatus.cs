@@ -1,0 +1,10 @@
+namespace selrorex.Models
+{
+    public enum MessageStatus
+    {
+        ToSend,
+        Sent,
+        Read,
+        Done
+    }
+}

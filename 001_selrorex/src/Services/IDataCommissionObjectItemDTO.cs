@@ -1,0 +1,6 @@
+namespace selrorex.Services
+{
+    public interface IDataCommissionObjectItemDTO
+    {
+    }
+}
