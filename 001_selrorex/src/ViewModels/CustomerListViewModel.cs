@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using selrorex.Models;
+using selrorex.Services;
 using Xamarin.Forms;
 
 namespace selrorex.ViewModels
@@ -6,9 +10,22 @@ namespace selrorex.ViewModels
     {
         public Command returnCustomer { get; }
 
-        public CustomerListViewModel()
+        List<Customer> _listView;
+        public List<Customer> listView
         {
+            get { return _listView; }
+            set { SetProperty(ref _listView, value); }
+        }
 
+        public CustomerListViewModel(ICustomerDatabase customerDatabase)
+        {
+            returnCustomer = new Command(returnCustomer_Tap);
+            _ = Load(customerDatabase);
+        }
+
+        async Task Load(ICustomerDatabase customerDatabase)
+        {
+            listView = await customerDatabase.GetItemsAsync();
         }
         async void returnCustomer_Tap(object obj)
         {

@@ -35,6 +35,39 @@ namespace selrorex.Views
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
+            var selection = new StackLayout();
+            Picker AddPicker(string title, string items, string display, string selected, string enabled, System.Func<System.Windows.Input.ICommand> changed)
+            {
+                var picker = new Picker { Title = title, ItemDisplayBinding = new Binding(display) };
+                picker.SetBinding(Picker.ItemsSourceProperty, items);
+                picker.SetBinding(Picker.SelectedItemProperty, selected, BindingMode.TwoWay);
+                if (enabled != null) picker.SetBinding(IsEnabledProperty, enabled);
+                picker.SelectedIndexChanged += (s, e) => changed().Execute(null);
+                selection.Children.Add(picker);
+                return picker;
+            }
+            AddPicker("Klient", nameof(AddPictureViewModel.Customers), nameof(Models.Customer.CustomerName), nameof(AddPictureViewModel.SelectedCustomer), null, () => ViewModel.CustomerChangedCommand);
+            AddPicker("Zlecenie", nameof(AddPictureViewModel.Commissions), nameof(Models.Commission.CommissionName), nameof(AddPictureViewModel.SelectedCommission), nameof(AddPictureViewModel.IsCommissionEnabled), () => ViewModel.CommissionChangedCommand);
+            AddPicker("Miasto", nameof(AddPictureViewModel.Cities), nameof(Models.Cities.City), nameof(AddPictureViewModel.SelectedCity), nameof(AddPictureViewModel.IsCitiesEnabled), () => ViewModel.CityChangedCommand);
+            AddPicker("Obiekt", nameof(AddPictureViewModel.Objects), nameof(Models.Objects.Object), nameof(AddPictureViewModel.SelectedObject), nameof(AddPictureViewModel.IsObjectEnabled), () => ViewModel.ObjectChangedCommand);
+            AddPicker("Adres", nameof(AddPictureViewModel.Addresses), nameof(Models.Addresses.AddressCode), nameof(AddPictureViewModel.SelectedAddress), nameof(AddPictureViewModel.IsAddressesEnabled), () => ViewModel.AddressChangedCommand);
+            AddPicker("Zamontowano", nameof(AddPictureViewModel.IsMounted), nameof(Models.ItemValue.Name), nameof(AddPictureViewModel.SelectedIsMounted), null, () => ViewModel.IsMountedChangedCommand);
+            AddPicker("Powód odmowy", nameof(AddPictureViewModel.RefusalItems), nameof(Models.CommissionRefusal.Refusal), nameof(AddPictureViewModel.SelectedRefusal), null, () => ViewModel.RefusalChangedCommand)
+                .SetBinding(IsVisibleProperty, nameof(AddPictureViewModel.NotMountedVisible));
+
+            var refusalRemarks = new Entry { Placeholder = "Uwagi do odmowy" };
+            refusalRemarks.SetBinding(Entry.TextProperty, "SelectedCommisionObject.RefusalRemarks", BindingMode.TwoWay);
+            refusalRemarks.SetBinding(IsVisibleProperty, nameof(AddPictureViewModel.ReasonVisible));
+            refusalRemarks.TextChanged += (s, e) => ViewModel.ReasonRemarkTextChangedCommand.Execute(null);
+            refusalRemarks.Completed += (s, e) => ViewModel.RemarkCompletedCommand.Execute(null);
+            selection.Children.Add(refusalRemarks);
+
+            var remarks = new Entry { Placeholder = "Uwagi" };
+            remarks.SetBinding(Entry.TextProperty, "SelectedCommisionObject.Remarks", BindingMode.TwoWay);
+            remarks.TextChanged += (s, e) => ViewModel.RemarkTextChangedCommand.Execute(null);
+            remarks.Completed += (s, e) => ViewModel.RemarkCompletedCommand.Execute(null);
+            selection.Children.Add(remarks);
+
             var assemblyButton = new ImageButton();
             assemblyButton.SetBinding(ImageButton.CommandProperty, nameof(AddPictureViewModel.AssemblyCommand));
             assemblyButton.SetBinding(IsEnabledProperty, nameof(AddPictureViewModel.IsObjectSelected));
@@ -49,7 +82,7 @@ namespace selrorex.Views
             Grid.SetColumnSpan(selectPictureLabel, 2);
             grid.Children.Add(selectPictureLabel);
 
-            var takePhotoButton = new Button();
+            var takePhotoButton = new Button { Text = "Zrób zdjęcie" };
             takePhotoButton.SetBinding(Button.CommandProperty, nameof(AddPictureViewModel.TakePhotoCommand));
             takePhotoButton.SetBinding(IsEnabledProperty, nameof(AddPictureViewModel.IsPhotoEnabled));
             Grid.SetRow(takePhotoButton, 2);
@@ -65,7 +98,7 @@ namespace selrorex.Views
             Grid.SetColumn(questionButton, 1);
             grid.Children.Add(questionButton);
 
-            var getPhotoButton = new Button();
+            var getPhotoButton = new Button { Text = "Zdjęcie z galerii" };
             getPhotoButton.SetBinding(Grid.RowProperty, nameof(AddPictureViewModel.GetPhotoGridRow));
             getPhotoButton.SetBinding(Grid.ColumnProperty, nameof(AddPictureViewModel.GetPhotoGridColumn));
             getPhotoButton.SetBinding(Grid.ColumnSpanProperty, nameof(AddPictureViewModel.GetPhotoGridColumnSpan));
@@ -74,7 +107,7 @@ namespace selrorex.Views
             getPhotoButton.SetBinding(IsVisibleProperty, nameof(AddPictureViewModel.GetPhotoIsVisible));
             grid.Children.Add(getPhotoButton);
 
-            var finishButton = new Button();
+            var finishButton = new Button { Text = "Zakończ obiekt" };
             finishButton.SetBinding(Grid.RowProperty, nameof(AddPictureViewModel.FinishGridRow));
             finishButton.SetBinding(Grid.ColumnProperty, nameof(AddPictureViewModel.FinishGridColumn));
             finishButton.SetBinding(Grid.ColumnSpanProperty, nameof(AddPictureViewModel.FinishGridColumnSpan));
@@ -82,7 +115,10 @@ namespace selrorex.Views
             finishButton.SetBinding(IsEnabledProperty, nameof(AddPictureViewModel.IsFinishEnabled));
             grid.Children.Add(finishButton);
 
-            Content = grid;
+            selection.Children.Add(grid);
+            var refreshView = new RefreshView { Content = new ScrollView { Content = selection } };
+            refreshView.SetBinding(RefreshView.IsRefreshingProperty, nameof(AddPictureViewModel.IsRefreshing));
+            Content = refreshView;
         }
     }
 }
