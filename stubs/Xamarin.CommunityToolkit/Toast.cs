@@ -1,5 +1,5 @@
 // Stand-in for the toast of the Xamarin.CommunityToolkit package: the toast goes to the
-// stand-in screen (console, Serilog) and to ToastScreen.ToastShown for the phone launcher.
+// log and to ToastScreen.ToastShown for the phone launcher (the console when nobody listens).
 using System;
 using System.Threading.Tasks;
 using Serilog;
@@ -16,9 +16,9 @@ namespace Xamarin.CommunityToolkit.Core
 
         internal static void Show(string message)
         {
-            Console.WriteLine($"[Komunikat] {message}");
             Log.Information("Toast: {Message:l}", message);
-            ToastShown?.Invoke(message);
+            if (ToastShown != null) ToastShown(message);
+            else Console.WriteLine($"[Komunikat] {message}");
         }
     }
 }
