@@ -52,6 +52,8 @@ public sealed class Phone : IDisposable
     /// <summary>Starts the main loop and the head's MainLauncher activity, as the phone does for the app icon.</summary>
     public void Start()
     {
+        // A phone has its app data folder before the app starts (LocalApplicationData is "" while it is missing).
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
         _loop = new MainLoop();
         _loop.AfterWork += AfterWork;
         Xamarin.CommunityToolkit.Core.ToastScreen.ToastShown += OnToast;
