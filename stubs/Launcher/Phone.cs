@@ -285,7 +285,7 @@ public sealed class Phone : IDisposable
         var items = source?.Cast<object>().ToList() ?? new List<object>();
         controls.Add(new Control(list, $"{indent}[list] {items.Count} items", null, null));
         var views = _itemViews.GetOrCreateValue(list);
-        foreach (var item in items)
+        foreach (var (item, index) in items.Select((item, index) => (item, index)))
         {
             if (!views.TryGetValue(item, out var view))
                 views[item] = view = CreateItemView(list, item, template);
@@ -295,7 +295,7 @@ public sealed class Phone : IDisposable
             Action select = list switch
             {
                 SelectableItemsView sv when sv.SelectionMode != SelectionMode.None => () => sv.SelectedItem = item,
-                ListView lv => () => lv.SelectedItem = item,
+                ListView lv => () => lv.NotifyRowTapped(index, null), // selects the row and raises ItemTapped, as a tap does
                 _ => null,
             };
             controls.Add(new Control(view, $"{indent}  - {text}", text, null, Select: select));
