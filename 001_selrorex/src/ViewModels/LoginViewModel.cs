@@ -212,6 +212,7 @@ namespace selrorex.ViewModels
         {
             Log.Warning("FactoryReset");
             Settings.Production = 1;
+            OnPropertyChanged(nameof(IsTest));
             Settings.ClearDbDEBUG = true;
             try
             {
