@@ -2,7 +2,7 @@
 // ServicesClient (the paths in Settings.APIPath*). Every endpoint is a JSON POST; property names are
 // spelled as in the app's models. State is kept in memory, seeded from seed.json beside this file;
 // uploaded photos and files are decoded into the data folder (--data DIR, or SELROREX_BACKOFFICE_DATA,
-// default ./backoffice-data).
+// default ./backoffice-data), the files listed with their type and problem text in files.json there.
 // Start: dotnet run --project stubs/BackOffice -- --urls http://127.0.0.1:5080
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -189,6 +189,7 @@ Api("/api/MOBILE_SEND_FILE", b =>
     var path = Save(Path.Combine("files", S(b, "UserID")), S(b, "FileName"), S(b, "Img"));
     if (path == null) return Err(400, "Brak pliku");
     T("files").Add(new JsonObject { ["UserID"] = S(b, "UserID"), ["FileType"] = S(b, "FileType"), ["FileName"] = S(b, "FileName"), ["Problem"] = S(b, "Problem"), ["Path"] = path });
+    File.WriteAllText(Path.Combine(dataDir, "files.json"), T("files").ToJsonString(json)); // the office's register of uploads, kept beside them
     return Ok();
 });
 
