@@ -172,7 +172,7 @@ namespace selrorex.ViewModels
             set
             {
                 // This only changes the in-memory answer. Saving happens in AnswerTextCompleted.
-                if(SelectedQuery.QuestionType == 2)
+                if(SelectedQuery?.QuestionType == 2)
                 {
                     SelectedQuery.Answer = value;
                     OnPropertyChanged(nameof(AnswerFreeText));
