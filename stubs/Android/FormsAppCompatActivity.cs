@@ -1,9 +1,11 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: LoadApplication does what
 // the renderers would do for the app's pages with no Android views: marks every element as shown
 // on the platform, builds the current Shell content's page, sends Appearing, puts alerts on the
-// screen (the AlertShown event; the screen answers through SetResult) and starts the app.
+// screen (the AlertShown event; the screen answers through SetResult), keeps a carousel's Position
+// and CurrentItem together and starts the app.
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Android.App;
 using Xamarin.Forms.Internals;
 
@@ -50,6 +52,19 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element is VisualElement visual)
                 visual.IsPlatformEnabled = true;
+            if (element is CarouselView carousel)
+                carousel.PropertyChanged += OnCarouselPropertyChanged;
+        }
+
+        /// <summary>As the carousel renderer does: a new Position shows its item, a new CurrentItem is scrolled to.</summary>
+        static void OnCarouselPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var carousel = (CarouselView)sender;
+            var items = carousel.ItemsSource?.Cast<object>().ToList();
+            if (e.PropertyName == CarouselView.PositionProperty.PropertyName && carousel.Position >= 0 && carousel.Position < items?.Count)
+                carousel.SetValueFromRenderer(CarouselView.CurrentItemProperty, items[carousel.Position]);
+            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName && items?.IndexOf(carousel.CurrentItem) is int index and >= 0)
+                carousel.SetValueFromRenderer(CarouselView.PositionProperty, index);
         }
 
         static void OnShellPropertyChanged(object sender, PropertyChangedEventArgs e)
