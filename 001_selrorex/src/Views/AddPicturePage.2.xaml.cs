@@ -42,7 +42,9 @@ namespace selrorex.Views
                 picker.SetBinding(Picker.ItemsSourceProperty, items);
                 picker.SetBinding(Picker.SelectedItemProperty, selected, BindingMode.TwoWay);
                 if (enabled != null) picker.SetBinding(IsEnabledProperty, enabled);
-                picker.SelectedIndexChanged += (s, e) => changed().Execute(null);
+                // The view model is a singleton shared by every AddPicturePage built: only the page in
+                // the navigation stack runs the command, not one still being bound or already closed.
+                picker.SelectedIndexChanged += (s, e) => { if (Parent != null) changed().Execute(null); };
                 selection.Children.Add(picker);
                 return picker;
             }
