@@ -48,7 +48,8 @@ JsonObject Upsert(string table, string key, JsonNode item)
     return row;
 }
 
-string? Save(string folder, string fileName, string base64)
+// keepEarlier: a later file of the same name is stored beside it (name_2.zip), not over it.
+string? Save(string folder, string fileName, string base64, bool keepEarlier = false)
 {
     byte[] bytes;
     try { bytes = Convert.FromBase64String(base64); } catch (FormatException) { return null; }
@@ -56,8 +57,10 @@ string? Save(string folder, string fileName, string base64)
     if (bytes.Length == 0 || name == "") return null;
     var dir = Path.Combine(dataDir, folder);
     Directory.CreateDirectory(dir);
-    File.WriteAllBytes(Path.Combine(dir, name), bytes);
-    return Path.Combine(dir, name);
+    var path = Path.Combine(dir, name);
+    for (var n = 2; keepEarlier && File.Exists(path); n++) path = Path.Combine(dir, $"{Path.GetFileNameWithoutExtension(name)}_{n}{Path.GetExtension(name)}");
+    File.WriteAllBytes(path, bytes);
+    return path;
 }
 
 // Every path but login needs "Authorization: Bearer <token from login>".
@@ -186,7 +189,7 @@ Api("/api/MOBILE_POST_PHOTO", b =>
 Api("/api/MOBILE_CHECK_PHOTO", b => J(new JsonObject { ["ID"] = S(b, "ID"), ["Status"] = Find("photos", "ID", S(b, "ID")) != null ? "OK" : "NOT_FOUND" }));
 Api("/api/MOBILE_SEND_FILE", b =>
 {
-    var path = Save(Path.Combine("files", S(b, "UserID")), S(b, "FileName"), S(b, "Img"));
+    var path = Save(Path.Combine("files", S(b, "UserID")), S(b, "FileName"), S(b, "Img"), keepEarlier: true);
     if (path == null) return Err(400, "Brak pliku");
     T("files").Add(new JsonObject { ["UserID"] = S(b, "UserID"), ["FileType"] = S(b, "FileType"), ["FileName"] = S(b, "FileName"), ["Problem"] = S(b, "Problem"), ["Path"] = path });
     return Ok();
