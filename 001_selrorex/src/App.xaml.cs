@@ -18,6 +18,9 @@ namespace selrorex
 
             // Run off the UI thread, so awaits inside Init never wait for the blocked UI loop.
             Task.Run(() => Startup.Init(addPlatformServices)).GetAwaiter().GetResult();
+            // The main menu's count listens from the start: the check at login can end before the
+            // menu is first shown, and a NewMessageMessage sent to nobody is lost.
+            GetService<ViewModels.MainViewModel>();
 
             MainPage = new AppShell();
         }
