@@ -23,13 +23,15 @@ public class BackOfficeCollection : ICollectionFixture<BackOfficeFixture>
 
 public sealed class BackOfficeFixture : IDisposable
 {
-    readonly Process process;
+    Process process;
+    readonly string dll;
     public string Url { get; }
     public string DataDir { get; }
 
     public BackOfficeFixture()
     {
-        var dll = FindDll();
+        Current = this;
+        dll = FindDll();
         DataDir = Directory.CreateTempSubdirectory("selrorex-backoffice-").FullName;
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -39,7 +41,23 @@ public sealed class BackOfficeFixture : IDisposable
         Environment.SetEnvironmentVariable("SELROREX_API_URL_TEST", Url);
         // The phone's own data (LocalApplicationData follows XDG_DATA_HOME) stays in the same temp folder.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(DataDir, "phone")).FullName);
+        Start();
+    }
 
+    /// <summary>The fixture of the running tests; PhoneSession restarts it for each app start.</summary>
+    public static BackOfficeFixture Current { get; private set; }
+
+    /// <summary>A fresh server on the same address: seed data again, no uploads, no tokens.</summary>
+    public void Restart()
+    {
+        Stop();
+        foreach (var dir in Directory.GetDirectories(DataDir).Where(d => Path.GetFileName(d) != "phone")) Directory.Delete(dir, recursive: true);
+        foreach (var file in Directory.GetFiles(DataDir)) File.Delete(file);
+        Start();
+    }
+
+    void Start()
+    {
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = DataDir, RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var arg in new[] { dll, "--urls", Url, "--data", DataDir }) start.ArgumentList.Add(arg);
         process = Process.Start(start)!;
@@ -68,11 +86,16 @@ public sealed class BackOfficeFixture : IDisposable
         throw new FileNotFoundException("No stubs/BackOffice/bin/**/BackOffice.dll above " + AppContext.BaseDirectory);
     }
 
-    public void Dispose()
+    void Stop()
     {
         if (!process.HasExited) process.Kill(entireProcessTree: true);
         process.WaitForExit();
         process.Dispose();
+    }
+
+    public void Dispose()
+    {
+        Stop();
         Directory.Delete(DataDir, recursive: true);
     }
 }

@@ -15,8 +15,6 @@ namespace selrorex.Tests;
 [Collection(BackOfficeCollection.Name)]
 public class FindObjectTests
 {
-    public FindObjectTests() => MessageSteps.FreshProcess();
-
     static FindObjectViewModel Find(Phone phone) => (FindObjectViewModel)phone.CurrentPage.BindingContext;
 
     static T Local<T>() => Startup.ServiceProvider.GetRequiredService<T>();

@@ -17,25 +17,15 @@ namespace selrorex.Tests;
 
 static class Installer
 {
-    /// <summary>A new process starts with these statics; the tests share one, so they are set back first.</summary>
-    static void FreshStatics()
-    {
-        Settings.Production = 1;
-        Settings.ReLogin = false;
-        Settings.LoginRequired = false;
-        Settings.CurrentUser = null;
-    }
-
     public static PhoneSession Start()
     {
-        FreshStatics();
         return new PhoneSession();
     }
 
     /// <summary>The app started again on the same phone data (XDG_DATA_HOME of the running session).</summary>
     public static Phone Restart()
     {
-        FreshStatics();
+        PhoneSession.FreshProcess();
         var phone = new Phone();
         phone.Start();
         return phone;

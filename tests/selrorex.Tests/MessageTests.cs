@@ -21,17 +21,6 @@ namespace selrorex.Tests;
 
 static class MessageSteps
 {
-    /// <summary>
-    /// Puts back the static state a new app process starts with (PhoneSession keeps the process): no
-    /// user yet, and no mail-check pause left by an upload an earlier phone was switched off in.
-    /// </summary>
-    public static void FreshProcess()
-    {
-        Settings.CurrentUser = null;
-        Settings.LoginRequired = false;
-        Startup.DoNotCheckMail = false;
-    }
-
     /// <summary>Logs in and answers the "Masz wiadomość" alert of the check that runs at login.</summary>
     public static void Login(Phone phone, string user = "jkowalski", string password = "haslo1")
     {
@@ -87,7 +76,6 @@ public class MessageTests
     public MessageTests(BackOfficeFixture backOffice)
     {
         this.backOffice = backOffice;
-        MessageSteps.FreshProcess();
     }
 
     [Fact]

@@ -21,9 +21,6 @@ public class SiteTests
 {
     static PhoneSession SignedIn(bool downloadJobs = true)
     {
-        // As on a fresh install: no user yet, so the start's message check finds none and the one
-        // "Masz wiadomość" comes after the login.
-        Settings.CurrentUser = null;
         var session = new PhoneSession();
         var phone = session.Phone;
         phone.Type("Użytkownik", "jkowalski");

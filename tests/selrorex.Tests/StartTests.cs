@@ -5,9 +5,10 @@
 // BackOffice collection (which also points the app at the back-office stand-in). Each test starts a
 // fresh app with PhoneSession: its own data folder (XDG_DATA_HOME, which .NET reads on every
 // LocalApplicationData lookup) and main loop; Dispose stops the loop and puts the folder back.
-// Settings' own static fields (CurrentUser and the like) are not reset between two starts.
+// Each start also gets a fresh back-office stand-in and Settings' statics set back as in a new process.
 using System;
 using System.IO;
+using CommunityToolkit.Mvvm.Messaging;
 using Launcher;
 using selrorex.Views;
 using Xunit;
@@ -23,12 +24,27 @@ public sealed class PhoneSession : IDisposable
 
     public PhoneSession()
     {
+        BackOfficeFixture.Current?.Restart();
+        FreshProcess();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
         Phone.Start();
     }
 
+    /// <summary>A new process starts with these statics; the tests share one, so they are set back.</summary>
+    public static void FreshProcess()
+    {
+        Settings.Production = 1;
+        Settings.ReLogin = false;
+        Settings.LoginRequired = false;
+        Settings.CurrentUser = null;
+        Startup.DoNotCheckMail = false;
+    }
+
     public void Dispose()
     {
+        // What the end of the app's process would stop: its message timer and its messenger recipients.
+        Startup.TimerCheckMessages?.Stop();
+        WeakReferenceMessenger.Default.Reset();
         Phone.Dispose();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
         try { Directory.Delete(DataDir, recursive: true); } catch (IOException) { } // the log file may still be open

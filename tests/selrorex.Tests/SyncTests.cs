@@ -25,13 +25,7 @@ public class SyncTests
 
     static T Get<T>() => App.GetService<T>();
 
-    // A fresh phone knows no user; a user left in Settings by an earlier start would be checked
-    // for messages before anyone logs in.
-    static PhoneSession Start()
-    {
-        Settings.CurrentUser = null;
-        return new PhoneSession();
-    }
+    static PhoneSession Start() => new();
 
     // Logs in, answers the message alert the first background check shows and opens SyncPage.
     static Phone OpenSync(PhoneSession session, string user, string password, bool offline = false)
