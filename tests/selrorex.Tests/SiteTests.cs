@@ -77,8 +77,8 @@ public class SiteTests
         phone.Pick("Klient", "Gastro-Serwis S.A.");
         Assert.Contains("[picker] Zlecenie: Oznakowanie lokali (Oznakowanie lokali)", phone.Screen());
         Assert.Equal("102", Run(() => App.GetService<ISettingDatabase>().GetValue("LAST_CommissionID", null)));
+        phone.Pick("Miasto", "Kraków");
         screen = phone.Screen();
-        Assert.Contains("[picker] Miasto: Kraków (Kraków)", screen);
         Assert.Contains("[picker] Obiekt: Bistro Rynek (Bistro Rynek)", screen);
         Assert.Contains("[picker] Adres: Rynek Główny 5 (GS03) (Rynek Główny 5 (GS03))", screen);
         Assert.Contains("[picker] Zamontowano: - (Tak | Nie)", screen);

@@ -598,8 +598,6 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         // previous content.
         await setRefusals();
         await LoadCities();
-        // A single city is selected automatically, as a single customer, object and address are.
-        if (Cities?.Count == 1) SelectedCity = Cities[0];
         OnPropertyChanged("IsCitiesEnabled");
     }
 
