@@ -40,7 +40,7 @@ public class AboutStoreTests
     {
         using var session = Installer.Start();
         var phone = session.Phone;
-        Installer.LogIn(phone, "anowak", "haslo2");
+        PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
         Assert.Contains($"Wersja: {VersionTracking.CurrentVersion} ({VersionTracking.CurrentBuild})", phone.Screen());
         phone.Tap("www.selrorex.example");
@@ -64,7 +64,7 @@ public class AboutStoreTests
     {
         using var session = Installer.Start();
         var phone = session.Phone;
-        Installer.LogIn(phone, "anowak", "haslo2");
+        PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
         phone.Tap("Zgłoś problem");
 
@@ -101,7 +101,7 @@ public class AboutStoreTests
     {
         using var session = Installer.Start();
         var phone = session.Phone;
-        Installer.LogIn(phone);
+        PhoneSession.LogIn(phone);
         phone.Tap("Synchronizacja");
         phone.Tap("Pobierz zlecenia");
         Assert.Contains(new ShownItem("toast", "Synchronizacja zakończona"), phone.Shown);

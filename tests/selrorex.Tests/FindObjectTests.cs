@@ -31,7 +31,7 @@ public class FindObjectTests
     {
         using var session = new PhoneSession();
         var phone = session.Phone;
-        MessageSteps.Login(phone);
+        PhoneSession.LogIn(phone);
         phone.Tap("Znajdź obiekt");
 
         Search(phone, "apteka");
@@ -61,7 +61,7 @@ public class FindObjectTests
     {
         using var session = new PhoneSession();
         var phone = session.Phone;
-        MessageSteps.Login(phone);
+        PhoneSession.LogIn(phone);
         phone.Tap("Znajdź obiekt");
 
         Search(phone, "zzz");

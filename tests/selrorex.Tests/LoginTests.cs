@@ -31,16 +31,6 @@ static class Installer
         return phone;
     }
 
-    /// <summary>Logs in on LoginPage and closes the "Masz wiadomość" alert of the message check that follows.</summary>
-    public static void LogIn(Phone phone, string user = "jkowalski", string password = "haslo1")
-    {
-        phone.Type("Użytkownik", user);
-        phone.Type("Hasło", password);
-        phone.Tap("Zaloguj");
-        phone.WaitUntil(() => phone.OpenAlert?.Message == "Masz wiadomość");
-        phone.Answer(true);
-    }
-
     public static List<T> Rows<T>(string dataDir, string file) where T : new()
     {
         using var db = new SQLiteConnection(Path.Combine(dataDir, file));
@@ -68,7 +58,7 @@ public class LoginTests
         phone.Answer(true);
         Assert.IsType<LoginPage>(phone.CurrentPage);
 
-        Installer.LogIn(phone);
+        PhoneSession.LogIn(phone);
         Assert.IsType<MainPage>(phone.CurrentPage);
         var login = Installer.Rows<UserLogin>(session.DataDir, "SelrorexApp.db3").Single();
         Assert.Equal(("jkowalski", "haslo1", 1), (login.UserID, login.Password, login.Production));
@@ -109,7 +99,7 @@ public class LoginTests
         {
             using var session = Installer.Start();
             var phone = session.Phone;
-            Installer.LogIn(phone);
+            PhoneSession.LogIn(phone);
             Assert.Contains("[button] Wiadomości (3)", phone.Screen());
 
             foreach (var (button, page) in new[] { ("Synchronizacja", typeof(SyncPage)), ("Dodaj zdjęcie", typeof(AddPicturePage)),
@@ -140,7 +130,7 @@ public class LoginTests
         using var session = Installer.Start();
         var phone = session.Phone;
         phone.Toggle("Baza testowa");
-        Installer.LogIn(phone);
+        PhoneSession.LogIn(phone);
         Assert.IsType<MainPage>(phone.CurrentPage);
         Assert.NotEmpty(Installer.Rows<SettingModel>(session.DataDir, "SelrorexTest_jkowalski.db3"));
         Assert.False(File.Exists(Path.Combine(session.DataDir, "Selrorex_jkowalski.db3")));
@@ -157,7 +147,7 @@ public class LoginTests
         var login = Installer.Rows<UserLogin>(session.DataDir, "SelrorexApp.db3").Single();
         Assert.Equal((null, 1), (login.Token, login.Production));
 
-        Installer.LogIn(phone);
+        PhoneSession.LogIn(phone);
         Assert.NotEmpty(Installer.Rows<Message>(session.DataDir, "Selrorex_jkowalski.db3"));
         phone.Tap("Ustawienia");
         phone.Tap("Wyloguj");

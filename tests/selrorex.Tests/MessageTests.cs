@@ -21,16 +21,6 @@ namespace selrorex.Tests;
 
 static class MessageSteps
 {
-    /// <summary>Logs in and answers the "Masz wiadomość" alert of the check that runs at login.</summary>
-    public static void Login(Phone phone, string user = "jkowalski", string password = "haslo1")
-    {
-        phone.Type("Użytkownik", user);
-        phone.Type("Hasło", password);
-        phone.Tap("Zaloguj");
-        phone.WaitUntil(() => phone.OpenAlert?.Message == "Masz wiadomość" && phone.CurrentPage is MainPage);
-        phone.Answer(true);
-    }
-
     /// <summary>The message statuses the back office holds for the user.</summary>
     public static Dictionary<string, string> ServerStatuses(BackOfficeFixture backOffice, string user = "jkowalski", string password = "haslo1")
     {
@@ -82,7 +72,7 @@ public class MessageTests
     public void Check_at_login_counts_new_messages_plays_the_sound_and_reports_them_Sent()
     {
         using var session = new PhoneSession();
-        MessageSteps.Login(session.Phone);
+        PhoneSession.LogIn(session.Phone);
 
         Assert.Contains("[button] Wiadomości (3)", session.Phone.Screen());
         Assert.Contains("Odtwarzam dźwięk: 1 kanał, 8000 Hz", MessageSteps.AppLog(session));
@@ -95,7 +85,7 @@ public class MessageTests
     {
         using var session = new PhoneSession();
         var phone = session.Phone;
-        MessageSteps.Login(phone);
+        PhoneSession.LogIn(phone);
         // Opening the list fetches only what is newer than the newest stored message: 2003-2007 come
         // again, the older 2001 keeps its local status.
         var messages = (MessageDatabase)Startup.ServiceProvider.GetService<IMessageDatabase>();
@@ -138,7 +128,7 @@ public class MessageTests
     {
         using var session = new PhoneSession();
         var phone = session.Phone;
-        MessageSteps.Login(phone);
+        PhoneSession.LogIn(phone);
         phone.Tap("Wiadomości (3)");
         phone.WaitUntil(() => phone.CurrentPage is MessageListPage page && ((MessageListViewModel)page.BindingContext).MessageItems?.Count == 3);
         phone.Select("Dodatkowy obiekt");
@@ -162,7 +152,7 @@ public class MessageTests
         var folder = Path.Combine(backOffice.DataDir, "files", "jkowalski");
         var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : Array.Empty<string>();
 
-        MessageSteps.Login(session.Phone);
+        PhoneSession.LogIn(session.Phone);
 
         MessageSteps.WaitFor(() => new[] { "2004", "2005", "2006" }.All(id => MessageSteps.LocalStatus(id) == "Done"));
         // Kinds of file in each new upload (an earlier phone's late uploads may land here too).

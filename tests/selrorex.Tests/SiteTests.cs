@@ -23,11 +23,7 @@ public class SiteTests
     {
         var session = new PhoneSession();
         var phone = session.Phone;
-        phone.Type("Użytkownik", "jkowalski");
-        phone.Type("Hasło", "haslo1");
-        phone.Tap("Zaloguj");
-        phone.WaitUntil(() => phone.OpenAlert?.Message == "Masz wiadomość");
-        phone.Answer(true);
+        PhoneSession.LogIn(phone);
         if (downloadJobs)
         {
             phone.Tap("Synchronizacja");

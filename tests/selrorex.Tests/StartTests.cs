@@ -40,6 +40,16 @@ public sealed class PhoneSession : IDisposable
         Startup.DoNotCheckMail = false;
     }
 
+    /// <summary>Logs in on LoginPage and answers the "Masz wiadomość" alert of the message check that follows.</summary>
+    public static void LogIn(Phone phone, string user = "jkowalski", string password = "haslo1")
+    {
+        phone.Type("Użytkownik", user);
+        phone.Type("Hasło", password);
+        phone.Tap("Zaloguj");
+        phone.WaitUntil(() => phone.OpenAlert?.Message == "Masz wiadomość" && phone.CurrentPage is MainPage);
+        phone.Answer(true);
+    }
+
     public void Dispose()
     {
         // What the end of the app's process would stop: its message timer and its messenger recipients.

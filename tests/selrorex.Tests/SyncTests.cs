@@ -31,11 +31,7 @@ public class SyncTests
     static Phone OpenSync(PhoneSession session, string user, string password, bool offline = false)
     {
         var phone = session.Phone;
-        phone.Type("Użytkownik", user);
-        phone.Type("Hasło", password);
-        phone.Tap("Zaloguj");
-        phone.WaitUntil(() => phone.OpenAlert?.Message == "Masz wiadomość");
-        phone.Answer(true);
+        PhoneSession.LogIn(phone, user, password);
         Environment.SetEnvironmentVariable("SELROREX_DEVICE_OFFLINE", offline ? "1" : null);
         phone.Tap("Synchronizacja");
         return phone;
