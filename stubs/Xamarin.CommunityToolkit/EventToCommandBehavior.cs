@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace Xamarin.CommunityToolkit.Behaviors;
 
-/// <summary>Runs Command when the event named EventName fires on the attached view.</summary>
+/// <summary>Runs Command with CommandParameter when the event named EventName fires on the attached view.</summary>
 public class EventToCommandBehavior : Behavior<VisualElement>
 {
     public static readonly BindableProperty EventNameProperty =
@@ -14,6 +14,9 @@ public class EventToCommandBehavior : Behavior<VisualElement>
 
     public static readonly BindableProperty CommandProperty =
         BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
+
+    public static readonly BindableProperty CommandParameterProperty =
+        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
 
     static readonly MethodInfo OnEventMethod =
         typeof(EventToCommandBehavior).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance)!;
@@ -31,6 +34,12 @@ public class EventToCommandBehavior : Behavior<VisualElement>
     {
         get => (ICommand?)GetValue(CommandProperty);
         set => SetValue(CommandProperty, value);
+    }
+
+    public object? CommandParameter
+    {
+        get => GetValue(CommandParameterProperty);
+        set => SetValue(CommandParameterProperty, value);
     }
 
     protected override void OnAttachedTo(VisualElement bindable)
@@ -61,7 +70,7 @@ public class EventToCommandBehavior : Behavior<VisualElement>
 
     void OnEvent(object? sender, EventArgs e)
     {
-        if (Command?.CanExecute(null) == true)
-            Command.Execute(null);
+        if (Command?.CanExecute(CommandParameter) == true)
+            Command.Execute(CommandParameter);
     }
 }

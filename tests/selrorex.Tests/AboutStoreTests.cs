@@ -131,7 +131,19 @@ public class AboutStoreTests
 
         phone.Tap("Klienci");
         phone.WaitUntil(() => phone.Screen().Contains("- 11 Polmarket Sp. z o.o.")); // the list loads after the page is built
-        phone.Select("12 Gastro-Serwis S.A.");
-        Assert.IsType<AddPicturePage>(phone.CurrentPage);
+        // A tapped customer is chosen on the add-picture page, after an earlier visit as well.
+        foreach (var (customer, commission) in new[] { ("12 Gastro-Serwis S.A.", "Oznakowanie lokali"), ("11 Polmarket Sp. z o.o.", "Ekspozytory wiosna 2024") })
+        {
+            phone.Select(customer);
+            Assert.IsType<AddPicturePage>(phone.CurrentPage);
+            var screen = phone.Screen();
+            Assert.Contains($"[picker] Klient: {customer[3..]} (", screen);
+            Assert.Contains($"[picker] Zlecenie: {commission} ({commission})", screen);
+            phone.Back();
+        }
+        // The menu still starts the page with no customer.
+        phone.Back();
+        phone.Tap("Dodaj zdjęcie");
+        Assert.Contains("[picker] Klient: - (", phone.Screen());
     }
 }

@@ -25,12 +25,14 @@ namespace selrorex.ViewModels;
 [QueryProperty(nameof(MountedDone), nameof(MountedDone))]
 [QueryProperty(nameof(QuestionDone), nameof(QuestionDone))]
 [QueryProperty(nameof(ObjectID), nameof(ObjectID))]
+[QueryProperty(nameof(CustomerID), nameof(CustomerID))]
 public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedDatabaseMessage>
 {
     #region Parameters
     public string MountedDone { get; set; }
     public string QuestionDone { get; set; }
     public string ObjectID { get; set; }
+    public string CustomerID { get; set; }
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(IsObjectSelected)), NotifyPropertyChangedFor(nameof(QuestionButtonText)), NotifyPropertyChangedFor(nameof(IsPhotoEnabled))]
     CommissionObject selectedCommisionObject;
@@ -539,15 +541,17 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
     {
         if (isSettingObject) return;
         await LoadCustomers();
-        // A customer is selected automatically only when exactly one exists.
+        // A customer is selected automatically only when exactly one exists, or when the customer
+        // list sent its id; the id is used once.
         if (Customers.Count == 1)
         {
             SelectedCustomer = Customers[0];
         }
         else
         {
-            SelectedCustomer = null;
+            SelectedCustomer = Customers.FirstOrDefault(c => c.CustomerID == CustomerID);
         }
+        CustomerID = null;
     }
 
     [RelayCommand]

@@ -29,8 +29,9 @@ namespace selrorex.ViewModels
         }
         async void returnCustomer_Tap(object obj)
         {
-            // Relative route, so the page is pushed onto the current Shell stack.
-            var navItem = "AddPicturePage";
+            // Relative route, so the page is pushed onto the current Shell stack. ObjectID=00 starts
+            // the page over, as the menu does, with the tapped customer chosen.
+            var navItem = $"AddPicturePage?ObjectID=00&CustomerID={(obj as Customer)?.CustomerID}";
 
             await Shell.Current.GoToAsync(navItem);
         }
