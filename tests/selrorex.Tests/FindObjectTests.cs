@@ -52,7 +52,7 @@ public class FindObjectTests
         // The local search covers downloaded sites only.
         phone.Back();
         phone.Toggle("Szukaj lokalnie");
-        Search(phone, "apteka");
+        Search(phone, "Apteka");
         Assert.Equal("1006", Find(phone).SearchResults.Single().CommissionObjectID);
     }
 
