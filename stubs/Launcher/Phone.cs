@@ -319,7 +319,8 @@ public sealed class Phone : IDisposable
         };
         var root = content as Element ?? view;
         root.BindingContext = item;
-        root.Parent = list;
+        if (list is ItemsView itemsView) itemsView.AddLogicalChild(root); // as the renderer adds each row
+        else root.Parent = list;
         return view;
     }
 

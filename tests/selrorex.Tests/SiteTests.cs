@@ -265,7 +265,8 @@ public class SiteTests
         Assert.Contains("Pytanie 1 z 4", screen);
         Assert.Contains("[button] Tak", screen);
         phone.Tap("Następne");
-        phone.Tap("Uszkodzone");
+        phone.Tap("Dobry");
+        phone.Tap("Uszkodzone"); // a changed list answer is the one stored
         phone.Tap("Następne");
         phone.Type("Wpisz odpowiedź", "Trzy listwy");
         phone.Tap("Następne");
