@@ -82,7 +82,8 @@ namespace selrorex.ViewModels
                 var temp = await _db.GetItemsWithNameAsync();
                 source = temp;
                 List<CommissionObjectWithName> sourceFiltered;
-                sourceFiltered = source.FindAll(o => o.City.ToLowerInvariant().Contains(query.ToLowerInvariant()) | o.Object.ToLowerInvariant().Contains(query.ToLowerInvariant()) | o.StreetWithNo.ToLowerInvariant().Contains(query.ToLowerInvariant()));
+                query = query.ToLowerInvariant();
+                sourceFiltered = source.FindAll(o => o.City.ToLowerInvariant().Contains(query) | o.Object.ToLowerInvariant().Contains(query) | o.StreetWithNo.ToLowerInvariant().Contains(query));
                 SearchResults = new ObservableCollection<CommissionObjectWithName>(sourceFiltered.OrderBy(x => x.City).ThenBy(x => x.StreetWithNo));
                 
 
