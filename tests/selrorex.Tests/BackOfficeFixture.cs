@@ -86,11 +86,14 @@ public sealed class BackOfficeFixture : IDisposable
         throw new FileNotFoundException("No stubs/BackOffice/bin/**/BackOffice.dll above " + AppContext.BaseDirectory);
     }
 
-    void Stop()
+    /// <summary>The server goes away, as on a lost network; the next app start brings it back.</summary>
+    public void Stop()
     {
+        if (process == null) return;
         if (!process.HasExited) process.Kill(entireProcessTree: true);
         process.WaitForExit();
         process.Dispose();
+        process = null;
     }
 
     public void Dispose()

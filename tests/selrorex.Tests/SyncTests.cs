@@ -110,6 +110,15 @@ public class SyncTests
         Assert.Empty(await objects.GetItemsDoneAsync());
         Assert.Empty(await objects.GetPhotosDone("1001"));
         Assert.Equal(2, phone.Shown.Count(s => s == new ShownItem("toast", "Synchronizacja zakończona")));
+
+        // The back office goes away: the download says it broke off and the local data stays.
+        backOffice.Stop();
+        phone.Tap("Pobierz zlecenia");
+        Assert.Equal("Synchronizacja przerwana", phone.OpenAlert.Message);
+        phone.Answer(true);
+        Assert.Equal(2, phone.Shown.Count(s => s == new ShownItem("toast", "Synchronizacja zakończona")));
+        Assert.Equal(2, (await Get<ICustomerDatabase>().GetItemsAsync()).Count);
+        Assert.Equal(3, (await objects.GetItemsAsync()).Count);
     }
 
     [Fact]

@@ -97,7 +97,11 @@ namespace selrorex.ViewModels
 
 
 
-            await this.getCommissions();
+            if (!await this.getCommissions())
+            {
+                await Shell.Current.DisplayAlert("Uwaga!", "Synchronizacja przerwana", "OK");
+                return;
+            }
 
             ToastOptions options = new ToastOptions
             {
@@ -113,7 +117,7 @@ namespace selrorex.ViewModels
             await Application.Current.MainPage.DisplayToastAsync(options);
         }
 
-        async Task getCommissions()
+        async Task<bool> getCommissions()
         {
             try
             {
@@ -142,28 +146,34 @@ namespace selrorex.ViewModels
                 await addToLog($"Pobrano {records} klientów z systemu...");
 
                 var locCustomer = Startup.ServiceProvider.GetService<ICustomerDatabase>();
-                await locCustomer.DeleteAll();
-                await locCustomer.AddItemsAsync(remCustomer);
-
-                await addToLog($"Zapisano {records} klientów do bazy...");
+                if (remCustomer != null)
+                {
+                    await locCustomer.DeleteAll();
+                    await locCustomer.AddItemsAsync(remCustomer);
+                    await addToLog($"Zapisano {records} klientów do bazy...");
+                }
 
 
                 var remCommisions = await this.servicesClient.GetCommissionAsync();
                 await addToLog($"Pobrano {remCommisions?.Count} zleceń z systemu...");
 
                 var locCommission = Startup.ServiceProvider.GetService<IDataCommission>();
-                await locCommission.DeleteAll();
-                await locCommission.AddItemsAsync(remCommisions);
-
-                await addToLog($"Zapisano {remCommisions?.Count} zleceń do bazy...");
+                if (remCommisions != null)
+                {
+                    await locCommission.DeleteAll();
+                    await locCommission.AddItemsAsync(remCommisions);
+                    await addToLog($"Zapisano {remCommisions?.Count} zleceń do bazy...");
+                }
 
 
                 var remCommissionObjects = await this.servicesClient.GetCommisionObjectAsync();
-                await this.objectDatabase.DeleteAll();
-                await this.objectDatabase.DeleteAllPhotos();
-                await this.objectDatabase.AddItemsAsync(remCommissionObjects);
-
-                await addToLog($"Zapisano {remCommissionObjects?.Count} Obiektów do bazy...");
+                if (remCommissionObjects != null)
+                {
+                    await this.objectDatabase.DeleteAll();
+                    await this.objectDatabase.DeleteAllPhotos();
+                    await this.objectDatabase.AddItemsAsync(remCommissionObjects);
+                    await addToLog($"Zapisano {remCommissionObjects?.Count} Obiektów do bazy...");
+                }
 
                 
                 // Stores are added without clearing the table first, unlike customers and
@@ -290,13 +300,14 @@ namespace selrorex.ViewModels
                 await addToLog("Synchronizacja zakończona.");
 
 
-                // Errors are caught and logged only; the calling command still shows its
-                // completion toast whether or not the download finished.
-                return;
+                // False on an error, so the calling command reports the break instead of its
+                // completion toast.
+                return true;
             }
             catch (Exception ex)
             {
                 Log.Error (ex, "Sync.Refresh");
+                return false;
             }
             finally
             {
@@ -322,13 +333,23 @@ namespace selrorex.ViewModels
             Log.Debug("Wybrano Aktualizuj zlecenia");
 
             // Order matters: finished objects and their photos are uploaded first, leftover photos
-            // next, and only then does getCommissions wipe and reload the local tables.
+            // next, and only then does getCommissions wipe and reload the local tables, after a
+            // confirmation when finished objects are still unsent.
             await this.sendCommission();
 
             await this.sendPhotos();
 
+            if ((await this.objectDatabase.GetItemsDoneAsync()).Count > 0
+                && !await Application.Current.MainPage.DisplayAlert("Aktualizuj zlecenia", "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz pobrać zlecenia?" + Environment.NewLine + Environment.NewLine + "Operacja nadpisze te dane!", "Tak", "Nie"))
+            {
+                return;
+            }
 
-            await this.getCommissions();
+            if (!await this.getCommissions())
+            {
+                await Shell.Current.DisplayAlert("Uwaga!", "Synchronizacja przerwana", "OK");
+                return;
+            }
 
             Log.Debug("Zakończono Aktualizuj zlecenia");
 
@@ -696,6 +717,9 @@ namespace selrorex.ViewModels
 
                     foreach (var photo in photos)
                     {
+                        // Sent photos belong to an object whose post failed; they stay for its
+                        // next upload, which counts them without sending them again.
+                        if (photo.Status == "Sent") continue;
                         var scPhoto = _mapper.Map<PhotoRequest>(photo);
  
                         // Only FullPath is checked here, with no fallback to the original file as
@@ -709,14 +733,10 @@ namespace selrorex.ViewModels
                             {
                                 Log.Debug("[sendPhotos] przekazano {ID} {FileName}", scPhoto.ID, photo.FileName);
 
-                                // sentCount goes up as soon as the post succeeds, before
-                                // CheckPhoto, so the count may include photos the service did not
-                                // confirm.
-                                sentCount += 1;
-
                                 var ret = await this.servicesClient.CheckPhoto(scPhoto.ID);
                                 if (ret)
                                 {
+                                    sentCount += 1;
                                     Log.Debug("[sendPhotos] CheckPhoto potwierdzono {PhotoID}", scPhoto.ID);
 
                                     try
