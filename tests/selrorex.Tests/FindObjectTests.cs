@@ -75,5 +75,14 @@ public class FindObjectTests
         phone.Tap("Wybierz");
         Assert.Equal("Nie wybrano obiektu", phone.OpenAlert.Message);
         phone.Answer(true);
+
+        // A site that cannot be downloaded is not opened.
+        Search(phone, "apteka");
+        phone.Select("Wrocław");
+        BackOfficeFixture.Current.Stop();
+        phone.Tap("Wybierz");
+        phone.WaitUntil(() => !Find(phone).IsBusy);
+        Assert.IsType<FindObjectPage>(phone.CurrentPage);
+        Assert.Equal("Nie pobrano obiektu 1007", Find(phone).StatusInfo);
     }
 }

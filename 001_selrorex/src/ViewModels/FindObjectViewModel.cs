@@ -92,6 +92,7 @@ namespace selrorex.ViewModels
             {
 
                 Log.Error(cc,"FindObjectVM");
+                StatusInfo = "Błąd wyszukiwania";
             }
             finally
             {
@@ -112,7 +113,11 @@ namespace selrorex.ViewModels
             try
             {
                 
-                await DownloadObject();
+                if (!await DownloadObject())
+                {
+                    StatusInfo = "Nie pobrano obiektu " + SelectedItem.CommissionObjectID;
+                    return;
+                }
                 StatusInfo = "Otwieranie strony Dodaj zdjęcie dla " + SelectedItem.CommissionObjectID;
                 await Shell.Current.GoToAsync($"AddPicturePage?ObjectID={SelectedItem.CommissionObjectID}");
             }
