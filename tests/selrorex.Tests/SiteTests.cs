@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Launcher;
 using selrorex.Models;
 using selrorex.Services;
+using selrorex.ViewModels;
 using selrorex.Views;
 using SkiaSharp;
 using Xunit;
@@ -128,6 +129,9 @@ public class SiteTests
         Assert.Contains("[picker] Powód odmowy: - (Sklep zamknięty | Inny powód)", phone.Screen());
         Assert.Contains("[button] Zakończ obiekt (disabled)", phone.Screen());
         phone.Pick("Powód odmowy", "Inny powód");
+        phone.Tap("Zakończ obiekt");
+        Assert.Equal("Podaj powód odmowy w polu tekstowym", phone.OpenAlert.Message);
+        phone.Answer(true);
         phone.Type("Uwagi do odmowy", "Kierownik nieobecny");
 
         phone.Tap("Zakończ obiekt");
@@ -172,6 +176,44 @@ public class SiteTests
         Assert.Contains("Dodaj zdjęcie (3)", phone.Screen());
         var photos = Run(() => App.GetService<IDataCommissionObject>().GetPhotosDone("1003"));
         Assert.Equal(2, photos.Count(p => p.FullPathOri == null && File.Exists(p.FullPath)));
+
+        // A camera that writes no EXIF orientation: the photo is stored as it is.
+        Environment.SetEnvironmentVariable("SELROREX_CAMERA_NO_EXIF", "1");
+        try { phone.Tap("Zrób zdjęcie"); }
+        finally { Environment.SetEnvironmentVariable("SELROREX_CAMERA_NO_EXIF", null); }
+        Assert.Contains("Dodaj zdjęcie (4)", phone.Screen());
+        NoErrors(phone);
+    }
+
+    [Fact]
+    public void A_site_opened_by_its_id_lets_another_address_select_its_site_and_offers_its_commissions_refusals()
+    {
+        using var session = SignedIn();
+        var phone = session.Phone;
+        void Open(string search, string site)
+        {
+            phone.Type("Szukaj", search);
+            phone.Tap("Szukaj");
+            phone.WaitUntil(() => phone.Screen().Contains(site));
+            phone.Select(site);
+            phone.Tap("Wybierz");
+            phone.WaitUntil(() => phone.CurrentPage is AddPicturePage);
+        }
+
+        // A second shop of the same name in the city.
+        Run(() => App.GetService<IDataCommissionObject>().SaveObjectAsync(new CommissionObject
+            { CommissionObjectID = "1098", CommissionId = "101", City = "Warszawa", Object = "Polmarket 15", StreetWithNo = "ul. Prosta 1", Code = "PM15B", Status = 2 }));
+        phone.Tap("Znajdź obiekt");
+        Open("Warszawa", "Polmarket 15");
+        phone.Pick("Adres", "ul. Prosta 1 (PM15B)");
+        Assert.Equal("1098", ((AddPictureViewModel)phone.CurrentPage.BindingContext).SelectedCommisionObject.CommissionObjectID);
+        phone.Pick("Zamontowano", "Nie");
+        Assert.Contains("[picker] Powód odmowy: - (Sklep zamknięty | Inny powód)", phone.Screen());
+        phone.Back(); // to the search
+
+        Open("Kraków", "Bistro Rynek");
+        phone.Pick("Zamontowano", "Nie");
+        Assert.Contains("[picker] Powód odmowy: - (Odmowa właściciela | Inny powód)", phone.Screen());
         NoErrors(phone);
     }
 
@@ -264,15 +306,20 @@ public class SiteTests
         var screen = phone.Screen();
         Assert.Contains("Pytanie 1 z 4", screen);
         Assert.Contains("[button] Tak", screen);
+        Assert.Contains("[link] !", screen); // the mandatory marker, until the question is answered
         phone.Tap("Następne");
+        Assert.Contains("[link] !", phone.Screen());
         phone.Tap("Dobry");
+        Assert.DoesNotContain("[link] !", phone.Screen());
         phone.Tap("Uszkodzone"); // a changed list answer is the one stored
         phone.Tap("Następne");
         phone.Type("Wpisz odpowiedź", "Trzy listwy");
         phone.Tap("Następne");
         Assert.Contains("Pytanie 4 z 4", phone.Screen());
+        Assert.Contains("[link] !", phone.Screen());
         phone.Tap("Nie");
         Assert.Contains("Zapisana odpowiedź: NIE", phone.Screen());
+        Assert.DoesNotContain("[link] !", phone.Screen());
         phone.Tap("Poprzednie");
         Assert.Contains("[editor] Wpisz odpowiedź: \"Trzy listwy\"", phone.Screen());
 

@@ -815,9 +815,9 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             // null during the two checks.
             if (SelectedCommisionObject == null) SelectedCommisionObject = forwardedCommissionObject;
             SelectedIsMounted = IsMounted.Where(o => o.Value == SelectedCommisionObject.IsMountedStatus)?.FirstOrDefault();
-            // commissionChanged is skipped while the flag is set, so refusals may not have been
-            // loaded for this commission yet.
-            if (RefusalItems == null) await setRefusals();
+            // commissionChanged is skipped while the flag is set, so this commission's refusals
+            // are loaded here.
+            await setRefusals();
             SelectedRefusal = RefusalItems?.Where(o => o.RefusalID == SelectedCommisionObject.RefusalID)?.FirstOrDefault();
             Photos = await _commisionObjectDB.GetPhotosDone(SelectedCommisionObject.CommissionObjectID);
 
@@ -863,9 +863,9 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             else
             {
 
-                // Skipped when the selected object already matches ObjectID. This keeps the object
-                // chosen by SetCommissionObject instead of looking it up again by address.
-                if (SelectedCommisionObject?.CommissionObjectID != ObjectID)
+                // Skipped when the selected object already matches ObjectID and this address. This
+                // keeps the object chosen by SetCommissionObject instead of looking it up again.
+                if (SelectedCommisionObject?.CommissionObjectID != ObjectID || SelectedCommisionObject?.StreetWithNo != SelectedAddress.StreetWithNo || SelectedCommisionObject?.Code != SelectedAddress.Code)
                 {
                     var co = await _commisionObjectDB.GetItemByAddress(SelectedCommission?.CommissionId, SelectedCity?.City, SelectedObject?.Object, SelectedAddress?.StreetWithNo, SelectedAddress?.Code);
                     SelectedCommisionObject = co;
@@ -966,6 +966,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         {
             Log.Warning("[AddPicture.GetPhoto.{objectID}] Permissions Camera not granted", objectID);
             await Shell.Current.DisplayAlert("Dodaj zdjęcie z galerii", "Brak uprawnień do zdjęć", "OK");
+            Startup.DoNotCheckMail = false;
             return;
         }
 
@@ -1016,8 +1017,9 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             OnPropertyChanged("SelectPictureTitle");
 
         }
-        catch
+        catch (Exception ex)
         {
+            Log.Error(ex, "[AddPicture.GetPhoto.{objectID}]", objectID);
             return;
         }
         finally
@@ -1036,6 +1038,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         {
             Log.Warning("[AddPicture.TakePhoto.{objectID}] Permissions Camera not granted", objectID);
             await Shell.Current.DisplayAlert("Dodaj zdjęcie", "Brak uprawnień Kamera", "OK");
+            Startup.DoNotCheckMail = false;
             return;
         }
         var androidVersion = DeviceInfo.VersionString;
@@ -1052,6 +1055,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             {
                 Log.Warning("[AddPicture.TakePhoto.{objectID}] Permissions StorageWrite not granted", objectID);
                 await Shell.Current.DisplayAlert("Dodaj zdjęcie", "Brak uprawnień zapis", "OK");
+                Startup.DoNotCheckMail = false;
                 return;
             }
         }
@@ -1125,12 +1129,12 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
                             // RightTop is turned 90 degrees and LeftBottom 270 so the saved pixels
                             // are upright, and the tag on exifOri is set to TopLeft to match.
                             // Other orientations are saved unrotated.
-                            if (origin.Value == Orientation.RightTop)
+                            if (origin?.Value == Orientation.RightTop)
                             {
                                 resizedImage = _imageResize.Rotate(resizedImage, 90);
                                 exifOri.Properties.Set(ExifTag.Orientation, Orientation.TopLeft);
                             }
-                            if (origin.Value == Orientation.LeftBottom)
+                            if (origin?.Value == Orientation.LeftBottom)
                             {
                                 resizedImage = _imageResize.Rotate(resizedImage, 270);
                                 exifOri.Properties.Set(ExifTag.Orientation, Orientation.TopLeft);
@@ -1329,8 +1333,8 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
                 await Shell.Current.DisplayAlert("Zakończenie", "Ustaw powód odmowy", "OK");
                 return;
             }
-            // Remarks are required only when RefusalStatus is 3.
-            if (SelectedCommisionObject.RefusalStatus == 3 && String.IsNullOrWhiteSpace(SelectedCommisionObject.RefusalRemarks))
+            // Remarks are required when RefusalStatus is 3 or the chosen refusal asks for a comment.
+            if ((SelectedCommisionObject.RefusalStatus == 3 || SelectedRefusal?.AddComment == true) && String.IsNullOrWhiteSpace(SelectedCommisionObject.RefusalRemarks))
             {
                 Log.Warning("[Zakończ] " + SelectedCommisionObject.CommissionObjectID + " brak odmowy");
                 await Shell.Current.DisplayAlert("Zakończenie", "Podaj powód odmowy w polu tekstowym", "OK");

@@ -53,6 +53,7 @@ namespace selrorex.ViewModels
                 OnPropertyChanged(nameof(IsAnswerYesNoVisible));
                 OnPropertyChanged(nameof(IsAnswerFreeTextVisible));
                 OnPropertyChanged(nameof(IsAnswerListVisible));
+                OnPropertyChanged(nameof(IsMandatoryVisible));
             }
         }
 
@@ -223,6 +224,7 @@ namespace selrorex.ViewModels
             }
             OnPropertyChanged(nameof(AnswerText));
             OnPropertyChanged(nameof(IsAnswerVisible));
+            OnPropertyChanged(nameof(IsMandatoryVisible));
         }
 
         [RelayCommand()]
@@ -236,6 +238,7 @@ namespace selrorex.ViewModels
             }
             OnPropertyChanged(nameof(AnswerText));
             OnPropertyChanged(nameof(IsAnswerVisible));
+            OnPropertyChanged(nameof(IsMandatoryVisible));
         }
 
         [RelayCommand()]
@@ -315,6 +318,8 @@ namespace selrorex.ViewModels
                     {
                         Log.Warning("QuestionVM FreeText coś poszło nie tak - aktualizacja QuestionResult <> 1");
                     }
+                    OnPropertyChanged(nameof(IsAnswerVisible));
+                    OnPropertyChanged(nameof(IsMandatoryVisible));
                 }
             }
         }
@@ -387,6 +392,8 @@ namespace selrorex.ViewModels
                             {
                                 Log.Warning("QuestionVM AnswerList coś poszło nie tak - aktualizacja QuestionResult <> 1");
                             }
+                            OnPropertyChanged(nameof(IsAnswerVisible));
+                            OnPropertyChanged(nameof(IsMandatoryVisible));
                         }
                     }
                 }
@@ -400,6 +407,8 @@ namespace selrorex.ViewModels
         [RelayCommand()]
         async Task BackDone()
         {
+            // Nothing to check until the questions are loaded.
+            if (Queries == null) return;
             // Only yes/no and free-text questions (types 1 and 2) are counted here.
             List<QuestionResult> test = Queries.Where(q => q.QuestionType < 3 && q.IsMandatory && q.IsAnswered == false).ToList();
             int cnt = test.Count();
