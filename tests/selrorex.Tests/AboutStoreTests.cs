@@ -46,7 +46,7 @@ public class AboutStoreTests
         phone.Tap("www.selrorex.example");
         phone.Tap("Aktualizacja");
         Assert.Contains(new ShownItem("device", "Otwieram: http://www.selrorex.example"), phone.Shown);
-        Assert.Contains(new ShownItem("device", $"Otwieram: http://support.vendor.example/selrorex?b={VersionTracking.CurrentBuild}"), phone.Shown);
+        Assert.Contains(new ShownItem("device", $"Otwieram: https://support.vendor.example/selrorex?b={VersionTracking.CurrentBuild}"), phone.Shown);
 
         phone.Tap("Logi");
         Assert.IsType<LogsPage>(phone.CurrentPage);

@@ -65,6 +65,8 @@ public class DatabaseTests
         Assert.Equal("abc", await settings.GetValue("NAME", ""));
         Assert.Equal(1, await settings.GetValue("SERVER", 0));
         Assert.Equal(60, await settings.GetValue("MISSING", 60));
+        await settings.SetValue("NAME", null);
+        Assert.Null(await settings.GetValue("NAME", ""));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ namespace selrorex.Services
             }
             else
             {
-                item.SettingValue = setValue.ToString();
+                item.SettingValue = setValue?.ToString();
                 await db.UpdateAsync(item);
             }
         }

@@ -113,7 +113,7 @@ namespace selrorex.ViewModels
                 foreach (var item in Elements)
                 {
                     item.ReasonItems = ReasonList;
-                    var selReason = ReasonList.Where(r => r.ReasonID == item.ReasonID).FirstOrDefault();
+                    var selReason = ReasonList?.Where(r => r.ReasonID == item.ReasonID).FirstOrDefault();
                     item.ReasonSelected = selReason;
                 }
 
@@ -173,17 +173,13 @@ namespace selrorex.ViewModels
                     item.MountedDate = DateTime.Now;
                 }
                 await saveElements();
+                // The page returns with MountedDone=true only after the elements were saved.
+                await Shell.Current.GoToAsync("..?MountedDone=true");
             }
             catch(Exception ex)
             {
                 Log.Error(ex, "Assembly.Confirm");
-            }
-            finally
-            {
-                // Runs in finally, so the page returns with MountedDone=true even when saving
-                // threw; the error is only logged.
-                await Shell.Current.GoToAsync("..?MountedDone=true");
-
+                await Application.Current.MainPage.DisplayAlert("Montaż", "Błąd zapisu elementów", "OK");
             }
 
         }

@@ -153,7 +153,15 @@ namespace selrorex.ViewModels
                 UserID = Username,
                 Password = Password
             };
-            var loginOk = await LoginSilent(user);
+            var loginOk = false;
+            try
+            {
+                loginOk = await LoginSilent(user);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "LoginPage.Login");
+            }
             IsBusy = false;
             if (loginOk)
             {

@@ -60,8 +60,8 @@ namespace selrorex.ViewModels
         {
             StatusInfo = status;
             ShowStatus = true;
-            // Start on a running timer does not reset it, so a new status may vanish before its
-            // full 30 seconds.
+            // Stop first, so a running timer starts its 30 seconds over for the new status.
+            timerShowStatus.Stop();
             timerShowStatus.Start();
         }
 
@@ -157,8 +157,10 @@ namespace selrorex.ViewModels
                 catch (Exception e)
                 {
                     Log.Error(e, "[MessageVM.Delete]");
+                    await Application.Current.MainPage.DisplayAlert("Wiadomość", "Nie udało się usunąć wiadomości", "OK");
+                    return;
                 }               
-                // The page closes even if storing or posting the status failed.
+                // The page closes once the status is stored and posted.
                 await Shell.Current.GoToAsync("..");
             }
         }

@@ -123,7 +123,7 @@ namespace selrorex.ViewModels
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             // Folder name is user id, TEST or PROD, and local time to the minute, e.g. user 42 in
             // production at 14:05 gives "42_PROD_2024-..._1405". Two runs in the same minute get
-            // the same name, so the copies below can fail on files left from the first.
+            // the same name, so a failed run removes its files before returning.
             string workDirectory = Path.Combine(appData, $"{Settings.CurrentUser.UserID}" + $"_{(Settings.Production == 0 ? "TEST" : "PROD")}" + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
             /// Ustal nazwę pliku do zipa
             string targetPath = workDirectory + ".zip";
@@ -199,6 +199,15 @@ namespace selrorex.ViewModels
                 // Any failure while copying or zipping returns null instead of throwing, so the
                 // caller must expect a null request.
                 Serilog.Log.Error("[ProblemVM].prepareSendFile {error}", e);
+                try
+                {
+                    if (Directory.Exists(workDirectory)) Directory.Delete(workDirectory, true);
+                    File.Delete(targetPath);
+                }
+                catch (Exception ee)
+                {
+                    Serilog.Log.Error("[ProblemVM].prepareSendFile Delete files {error}", ee);
+                }
                 return null;
             }
         }

@@ -79,7 +79,7 @@ public partial class SettingsViewModel : BaseViewModelGen
 	async Task Save()
 	{
 		// Nothing happens unless the chosen back end differs from the current one.
-		if(Settings.Production != SelectedApiAddress.Value)
+		if(SelectedApiAddress != null && Settings.Production != SelectedApiAddress.Value)
         {
 			Log.Information($"[Settings.Save] zmiana API na {SelectedApiAddress.Value}");
 			Settings.Production = SelectedApiAddress.Value;

@@ -28,7 +28,7 @@ namespace selrorex.Views
         {
             var build = VersionTracking.CurrentBuild.ToString();
             // The update page receives the build number as query parameter b.
-            Launcher.OpenAsync(new Uri($"http://support.vendor.example/selrorex?b={build}"));
+            Launcher.OpenAsync(new Uri($"https://support.vendor.example/selrorex?b={build}"));
         }
     }
 }
