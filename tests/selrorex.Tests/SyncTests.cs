@@ -119,6 +119,7 @@ public class SyncTests
         Assert.Equal(2, phone.Shown.Count(s => s == new ShownItem("toast", "Synchronizacja zakończona")));
         Assert.Equal(2, (await Get<ICustomerDatabase>().GetItemsAsync()).Count);
         Assert.Equal(3, (await objects.GetItemsAsync()).Count);
+        Assert.Equal(2, (await Get<IDataCommission>().GetRefusals("101")).Count);
     }
 
     [Fact]

@@ -190,13 +190,13 @@ namespace selrorex.ViewModels
                 List<Models.CommissionRefusal> refusals = null;
                 // Reasons, refusals and products are cleared once before the loop and then
                 // appended per commission, so each commission's lists add to the same tables
-                // rather than replacing each other.
+                // rather than replacing each other. If GetCommissionAsync returned null, the
+                // download stops before clearing them, and the reasons, refusals, products,
+                // elements and questions are not downloaded in that run.
+                if (remCommisions == null) return false;
                 await locCommission.DeleteAllReasons();
                 await locCommission.DeleteAllRefusals();
                 await this.elementDatabase.DeleteAllProducts();
-                // If GetCommissionAsync returned null, this foreach throws, the outer catch logs
-                // it, and the reasons, refusals, products, elements and questions are not
-                // downloaded in that run.
                 foreach (var item in remCommisions)
                 {
                     reasons = await this.servicesClient.GetCommissionReasonsAsync(item.CommissionId);
