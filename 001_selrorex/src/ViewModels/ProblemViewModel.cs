@@ -123,7 +123,7 @@ namespace selrorex.ViewModels
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             // Folder name is user id, TEST or PROD, and local time to the minute, e.g. user 42 in
             // production at 14:05 gives "42_PROD_2024-..._1405". Two runs in the same minute get
-            // the same name, so a failed run removes its files before returning.
+            // the same name, so every run, failed or not, removes its files before returning.
             string workDirectory = Path.Combine(appData, $"{Settings.CurrentUser.UserID}" + $"_{(Settings.Production == 0 ? "TEST" : "PROD")}" + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
             /// Ustal nazwę pliku do zipa
             string targetPath = workDirectory + ".zip";
@@ -180,18 +180,6 @@ namespace selrorex.ViewModels
                 // database is always in the archive too.
                 r.FileType = includeProblem ? "Logs" : "Database";
                 r.Problem = ProblemInfo;
-                /// Usuwanie plików roboczych
-                try
-                {
-                    // Cleanup failures are only logged; the request is still returned because its
-                    // content is already in memory.
-                    Directory.Delete(workDirectory, true);
-                    File.Delete(targetPath);
-                }
-                catch (Exception ee)
-                {
-                    Serilog.Log.Error("[ProblemVM].prepareSendFile Delete files {error}", ee);
-                }
                 return r;
             }
             catch (Exception e)
@@ -199,8 +187,15 @@ namespace selrorex.ViewModels
                 // Any failure while copying or zipping returns null instead of throwing, so the
                 // caller must expect a null request.
                 Serilog.Log.Error("[ProblemVM].prepareSendFile {error}", e);
+                return null;
+            }
+            finally
+            {
+                /// Usuwanie plików roboczych
                 try
                 {
+                    // Cleanup failures are only logged; a built request is still returned because
+                    // its content is already in memory.
                     if (Directory.Exists(workDirectory)) Directory.Delete(workDirectory, true);
                     File.Delete(targetPath);
                 }
@@ -208,7 +203,6 @@ namespace selrorex.ViewModels
                 {
                     Serilog.Log.Error("[ProblemVM].prepareSendFile Delete files {error}", ee);
                 }
-                return null;
             }
         }
 
