@@ -120,6 +120,7 @@ public class SyncTests
         Assert.Equal(2, (await Get<ICustomerDatabase>().GetItemsAsync()).Count);
         Assert.Equal(3, (await objects.GetItemsAsync()).Count);
         Assert.Equal(2, (await Get<IDataCommission>().GetRefusals("101")).Count);
+        Assert.NotNull(await Get<IDataCommission>().GetItemAsync("101"));
     }
 
     [Fact]

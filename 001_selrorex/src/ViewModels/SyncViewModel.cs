@@ -157,13 +157,14 @@ namespace selrorex.ViewModels
                 var remCommisions = await this.servicesClient.GetCommissionAsync();
                 await addToLog($"Pobrano {remCommisions?.Count} zleceń z systemu...");
 
+                // Without a commission list the download stops here, before anything else is
+                // cleared.
+                if (remCommisions == null) return false;
                 var locCommission = Startup.ServiceProvider.GetService<IDataCommission>();
-                if (remCommisions != null)
-                {
-                    await locCommission.DeleteAll();
-                    await locCommission.AddItemsAsync(remCommisions);
-                    await addToLog($"Zapisano {remCommisions?.Count} zleceń do bazy...");
-                }
+                await locCommission.DeleteAll();
+                await locCommission.AddItemsAsync(remCommisions);
+
+                await addToLog($"Zapisano {remCommisions?.Count} zleceń do bazy...");
 
 
                 var remCommissionObjects = await this.servicesClient.GetCommisionObjectAsync();
@@ -190,10 +191,7 @@ namespace selrorex.ViewModels
                 List<Models.CommissionRefusal> refusals = null;
                 // Reasons, refusals and products are cleared once before the loop and then
                 // appended per commission, so each commission's lists add to the same tables
-                // rather than replacing each other. If GetCommissionAsync returned null, the
-                // download stops before clearing them, and the reasons, refusals, products,
-                // elements and questions are not downloaded in that run.
-                if (remCommisions == null) return false;
+                // rather than replacing each other.
                 await locCommission.DeleteAllReasons();
                 await locCommission.DeleteAllRefusals();
                 await this.elementDatabase.DeleteAllProducts();
