@@ -1,4 +1,4 @@
-// ServicesClient (001_selrorex/src/Code) against the back-office stand-in; seed user jkowalski/haslo1.
+// ServicesClient (selrorex/Code) against the back-office stand-in; seed user jkowalski/haslo1.
 using System;
 using System.Linq;
 using System.Net;
