@@ -45,7 +45,7 @@ namespace selrorex
         public const string APIPathPostQuestion = "/api/MOBILE_POST_QUESTION";
         public const string APIPathFindObjects = "/api/MOBILE_FIND_OBJECTS";
         public const string APIPathGetObjectById = "/api/MOBILE_GET_COMMISSIONOBJECTS_BY_OBJECTID";
-        public const string APIPathGetCommissiontById = "/api/MOBILE_GET_COMMISSION_BY_OBJECTID";
+        public const string APIPathGetCommissionById = "/api/MOBILE_GET_COMMISSION_BY_OBJECTID";
         public const string APIPathGetCustomerById = "/api/MOBILE_GET_CUSTOMER_BY_ID";
         public const string APIPathGetElementById = "/api/MOBILE_GET_COMMISSIONOBJECTELEMENT_BY_OBJECTID";
         public const string APIPathGetQuestionById = "/api/MOBILE_GET_COMMISSIONQUESTION_BY_OBJECTID";
@@ -174,7 +174,7 @@ namespace selrorex
         {
             get
             {
-                if (Production==0) return APIUrlTest;
+                if (Production == EnumProd.Przodek) return APIUrlTest;
 
                 else return APIUrl;
             }

@@ -29,7 +29,7 @@ namespace selrorex.Code
         Task<List<SettingModel>> GetSettings();
 
         Task<bool> PostObjectElement(List<ObjectElementRequest> elements);
-        Task<bool> PostObject(CommissionObjectRequest objects);
+        Task<bool> PostObject(CommissionObjectRequest commissionObject);
         Task<bool> PostObject(List<CommissionObjectRequest> objects);
 
         Task<bool> PostQuestion(List<QuestionRequest> questions);

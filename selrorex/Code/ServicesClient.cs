@@ -75,7 +75,7 @@ namespace selrorex.Code
         public async Task<UserLogin> login(UserLogin u)
         {
 
-            var request = createRequest("/api/user");
+            var request = createRequest(Settings.APIPathLogin);
 
             request.AddJsonBody(u);
             IRestResponse response = await client.ExecuteAsync(request);
@@ -91,8 +91,7 @@ namespace selrorex.Code
                 }
                 else
                 {
-                    UserLogin operation = JsonConvert.DeserializeObject<UserLogin>(response.Content);
-                    return operation;
+                    return JsonConvert.DeserializeObject<UserLogin>(response.Content);
                 }
             }
             else
@@ -112,7 +111,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_CUSTOMER");
+                var request = createRequest(Settings.APIPathCustomerGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -126,8 +125,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<Customer>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<Customer>>(response.Content);
                     }
                 }
 
@@ -146,7 +144,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSION");
+                var request = createRequest(Settings.APIPathCommissionGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -158,8 +156,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<Commission>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<Commission>>(response.Content);
                     }
                 }
 
@@ -176,7 +173,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_STORE");
+                var request = createRequest(Settings.APIPathStoreGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -188,8 +185,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<Store>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<Store>>(response.Content);
                     }
                 }
 
@@ -211,7 +207,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONOBJECTS");
+                var request = createRequest(Settings.APIPathCommissionObjectGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -223,8 +219,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<CommissionObject>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<CommissionObject>>(response.Content);
                     }
                 }
 
@@ -242,7 +237,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT");
+                var request = createRequest(Settings.APIPathObjectElementGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -254,8 +249,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<ObjectElement>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<ObjectElement>>(response.Content);
                     }
                 }
                
@@ -280,7 +274,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONPRODUCTS");
+                var request = createRequest(Settings.APIPathGetProducts);
                 request.AddJsonBody(new GetProductsRequest() { UserID = Settings.CurrentUser.UserID, CommissionID = CommissionID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -292,8 +286,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<CommissionProduct>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<CommissionProduct>>(response.Content);
                     }
                 }
                 
@@ -311,7 +304,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONREFUSAL");
+                var request = createRequest(Settings.APIPathGetRefusals);
                 request.AddJsonBody(new GetProductsRequest() { UserID = Settings.CurrentUser.UserID, CommissionID = CommissionID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -323,8 +316,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<CommissionRefusal>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<CommissionRefusal>>(response.Content);
                     }
                 }
                 
@@ -342,7 +334,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONQUESTION");
+                var request = createRequest(Settings.APIPathQuestionGet);
                 request.AddJsonBody(new UserRequest() { UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -354,8 +346,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<QuestionModel>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<QuestionModel>>(response.Content);
                     }
                 }
                 
@@ -377,7 +368,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> CheckConnectionAsync(string MethodName)
         {
-            var request = createRequest("/api/MOBILE_CHECK_CONNECTION");
+            var request = createRequest(Settings.APIPathCheckConnection);
             request.Timeout = 10000;
             request.AddJsonBody(new CheckConnectionRequest() { Method = MethodName, UserID = Settings.CurrentUser.UserID });
             IRestResponse response = await client.ExecuteAsync(request);
@@ -400,7 +391,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_CHECK_COMMISSIONOBJECT");
+                var request = createRequest(Settings.APIPathCheckCommissionObject);
                 request.AddJsonBody(new CheckObjectRequest() { CommissionObjectID = ObjectID, UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -439,7 +430,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_CHECK_PHOTO");
+                var request = createRequest(Settings.APIPathCheckPhoto);
                 request.AddJsonBody(new CheckPhotoRequest() { ID = photoID, UserID = Settings.CurrentUser.UserID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -476,21 +467,21 @@ namespace selrorex.Code
         /// </summary>
         public string FormatBytes(long bytes)
         {
-            string[] Suffix = { "B", "KB", "MB", "GB", "TB" };
+            string[] suffixes = { "B", "KB", "MB", "GB", "TB" };
             int i = 0;
-            double dblSByte = bytes;
-            for (; dblSByte >= 1024 && i < Suffix.Length - 1; i++, dblSByte /= 1024)
+            double size = bytes;
+            for (; size >= 1024 && i < suffixes.Length - 1; i++, size /= 1024)
             {
             }
 
-            return String.Format("{0:0.##} {1}", dblSByte, Suffix[i]);
+            return String.Format("{0:0.##} {1}", size, suffixes[i]);
         }
 
         /// <summary>
-        /// Despite the name, this returns a formatted string such as "1.5 GB", not a byte count.
+        /// Returns the free space as a formatted string such as "1.5 GB".
         /// Any failure to read the drive yields "n/a".
         /// </summary>
-        public string GetAvailableStorageSpaceInBytes()
+        public string GetAvailableStorageSpaceText()
         {
             try
             {
@@ -507,7 +498,7 @@ namespace selrorex.Code
         /// Returns the formatted size of the database file, or "n/a" when the file is absent or
         /// cannot be read.
         /// </summary>
-        public string GetSqliteDatabaseSizeInBytes()
+        public string GetSqliteDatabaseSizeText()
         {
             try
             {
@@ -532,7 +523,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_SETTINGS"); 
+                var request = createRequest(Settings.APIPathGetSettings); 
                 // Screen is the main display's width and height in pixels, as reported by the
                 // platform, for example "1080x2340".
                 SettingsRequest sr = new SettingsRequest {
@@ -545,8 +536,8 @@ namespace selrorex.Code
                     Screen = $"{DeviceDisplay.MainDisplayInfo.Width}x{DeviceDisplay.MainDisplayInfo.Height}",
                     AppBuild = VersionTracking.CurrentBuild,
                     AppVersion = VersionTracking.CurrentVersion,
-                    AvailableFreeSpace = GetAvailableStorageSpaceInBytes(),
-                    SqliteDatabaseSize = GetSqliteDatabaseSizeInBytes()
+                    AvailableFreeSpace = GetAvailableStorageSpaceText(),
+                    SqliteDatabaseSize = GetSqliteDatabaseSizeText()
                 };
                 Log.Information("DeviceInfo\r\nUserId {UserID}\r\nDeviceType {DeviceType}\r\nIdiom {Idiom}\r\nManufacturer {Manufacturer}\r\nVersion {Version}\r\nModel {Model}\r\nScreen {Screen}\r\nAppBuild {AppBuild}\r\nAppVersion {AppVersion}\r\nAvailableFreeSpace {AvailableFreeSpace}\r\nSqliteDatabaseSize {SqliteDatabaseSize}",
                     sr.UserID, sr.DeviceType, sr.Idiom, sr.Manufacturer, sr.Version, sr.Model, sr.Screen, sr.AppBuild, sr.AppVersion, sr.AvailableFreeSpace, sr.SqliteDatabaseSize);
@@ -561,8 +552,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<SettingModel>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<SettingModel>>(response.Content);
                     }
                 }
                 Log.Warning("ServiceClient {API} {ResponseStatus} {ErrorMessage}", "GetSettings", response.ResponseStatus, response.ErrorMessage);
@@ -582,7 +572,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> PostObjectElement(List<ObjectElementRequest> elements)
         {
-            var request = createRequest("/api/v2/MOBILE_POST_ELEMENT");
+            var request = createRequest(Settings.APIPathPostElement);
             request.AddJsonBody(elements);
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
@@ -592,10 +582,10 @@ namespace selrorex.Code
             return false;
         }
 
-        public async Task<bool> PostObject(CommissionObjectRequest objects)
+        public async Task<bool> PostObject(CommissionObjectRequest commissionObject)
         {
-            var request = createRequest("/api/v2/MOBILE_POST_OBJECT");
-            request.AddJsonBody(objects);
+            var request = createRequest(Settings.APIPathPostObject);
+            request.AddJsonBody(commissionObject);
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
             if (response.IsSuccessful)
@@ -611,7 +601,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> PostObject(List<CommissionObjectRequest> objects)
         {
-            var request = createRequest("/api/v2/MOBILE_POST_OBJECT");
+            var request = createRequest(Settings.APIPathPostObject);
             request.AddJsonBody(objects);
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
@@ -625,7 +615,7 @@ namespace selrorex.Code
 
         public async Task<bool> PostQuestion(List<QuestionRequest> questions)
         {
-            var request = createRequest("/api/MOBILE_POST_QUESTION");
+            var request = createRequest(Settings.APIPathPostQuestion);
             request.AddJsonBody(questions);
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
@@ -641,7 +631,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> PostPhoto(PhotoRequest photo,string path)
         {
-            var request = createRequest("/api/MOBILE_POST_PHOTO");
+            var request = createRequest(Settings.APIPathPostPhoto);
             request.AddJsonBody(photo);
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
@@ -659,7 +649,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> SendFile(SendFileRequest file)
         {
-            var request = createRequest("/api/MOBILE_SEND_FILE");
+            var request = createRequest(Settings.APIPathSendFile);
             request.AddJsonBody(file);
             try
             {
@@ -687,7 +677,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_FIND_OBJECTS");
+                var request = createRequest(Settings.APIPathFindObjects);
                 request.AddJsonBody(new FindObjectsRequest() { UserID = Settings.CurrentUser.UserID, Text = searchText });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -699,8 +689,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<CommissionObjectWithName>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<CommissionObjectWithName>>(response.Content);
                     }
                 }
 
@@ -720,7 +709,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONOBJECTS_BY_OBJECTID"); 
+                var request = createRequest(Settings.APIPathGetObjectById); 
                 request.AddJsonBody(new GetObjectRequest() { UserID = Settings.CurrentUser.UserID, CommissionObjectID = CommissionObjectID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -746,8 +735,7 @@ namespace selrorex.Code
                                 return null;
                         } else
                         {
-                            var list = JsonConvert.DeserializeObject<CommissionObject>(response.Content);
-                            return list;
+                            return JsonConvert.DeserializeObject<CommissionObject>(response.Content);
                         }
                     }
                 }
@@ -772,7 +760,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSION_BY_OBJECTID");
+                var request = createRequest(Settings.APIPathGetCommissionById);
                 request.AddJsonBody(new GetObjectRequest() { UserID = Settings.CurrentUser.UserID, CommissionObjectID = CommissionObjectID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -794,8 +782,7 @@ namespace selrorex.Code
                         }
                         else
                         {
-                            var list = JsonConvert.DeserializeObject<Commission>(response.Content);
-                            return list;
+                            return JsonConvert.DeserializeObject<Commission>(response.Content);
                         }
                     }
                 }
@@ -814,7 +801,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT_BY_OBJECTID");
+                var request = createRequest(Settings.APIPathGetElementById);
                 request.AddJsonBody(new GetObjectRequest() { UserID = Settings.CurrentUser.UserID, CommissionObjectID = CommissionObjectID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -826,8 +813,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<ObjectElement>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<ObjectElement>>(response.Content);
                     }
                 }
 
@@ -845,7 +831,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONQUESTION_BY_OBJECTID");
+                var request = createRequest(Settings.APIPathGetQuestionById);
                 request.AddJsonBody(new GetObjectRequest() { UserID = Settings.CurrentUser.UserID, CommissionObjectID = CommissionObjectID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -857,8 +843,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<QuestionModel>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<QuestionModel>>(response.Content);
                     }
                 }
 
@@ -878,7 +863,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_COMMISSIONREASONS");
+                var request = createRequest(Settings.APIPathGetReasons);
                 request.AddJsonBody(new GetCommissionReasonsRequest() { UserID = Settings.CurrentUser.UserID, CommissionID = CommissionID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -890,8 +875,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<CommissionReason>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<CommissionReason>>(response.Content);
                     }
                 }
                 Log.Warning("ServiceClient {API} {ResponseStatus} {ErrorMessage}", "GetCommissionReasonsAsync", response.ResponseStatus, response.ErrorMessage);
@@ -910,7 +894,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_CUSTOMER_BY_ID");
+                var request = createRequest(Settings.APIPathGetCustomerById);
                 request.AddJsonBody(new GetCustomerRequest() { UserID = Settings.CurrentUser.UserID, CustomerID= CustomerID });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -932,8 +916,7 @@ namespace selrorex.Code
                         }
                         else
                         {
-                            var list = JsonConvert.DeserializeObject<Customer>(response.Content);
-                            return list;
+                            return JsonConvert.DeserializeObject<Customer>(response.Content);
                         }
                     }
                 }
@@ -957,7 +940,7 @@ namespace selrorex.Code
         {
             try
             {
-                var request = createRequest("/api/MOBILE_GET_MESSAGE");
+                var request = createRequest(Settings.APIPathGetMessages);
                 request.AddJsonBody(new MessageRequest() { UserID = Settings.CurrentUser.UserID, LastDate = LastDate.ToString("O") });
                 IRestResponse response = await client.ExecuteAsync(request);
                 LastResponse = response;
@@ -972,8 +955,7 @@ namespace selrorex.Code
                     }
                     else
                     {
-                        var list = JsonConvert.DeserializeObject<List<Message>>(response.Content);
-                        return list;
+                        return JsonConvert.DeserializeObject<List<Message>>(response.Content);
                     }
                 }
                 Log.Warning("ServiceClient {API} {ResponseStatus} {ErrorMessage}", "GetMessagesAsync", response.ResponseStatus, response.ErrorMessage);
@@ -992,7 +974,7 @@ namespace selrorex.Code
         /// </summary>
         public async Task<bool> PostMessageStatusAsync(Message message)
         {
-            var request = createRequest("/api/MOBILE_POST_MESSAGE_STATUS");
+            var request = createRequest(Settings.APIPathPostMessageStatus);
             request.AddJsonBody(new MessageResponse() { UserID = Settings.CurrentUser.UserID, MessageID = message.MessageID, Status = message.Status });
             IRestResponse response = await client.ExecuteAsync(request);
             LastResponse = response;
