@@ -76,7 +76,7 @@ namespace selrorex
         public static async Task CheckMessages()
         {
             // Interval in seconds, 60 if the setting is missing.
-            var clearDbInterval = (int)await ServiceProvider.GetService<ISettingDatabase>().GetValue("MESSAGE_CHECK_INTERVAL", 60);
+            var messageCheckInterval = (int)await ServiceProvider.GetService<ISettingDatabase>().GetValue("MESSAGE_CHECK_INTERVAL", 60);
 
             // Zatrzymanie i zwolnienie wcześniejszego TimerCheckMessages, jeśli istnieje
             if (TimerCheckMessages != null)
@@ -90,7 +90,7 @@ namespace selrorex
             // Obsługa pierwszego uruchomienia timer 
             TimerCheckMessages_Elapsed(null, null);
 
-            TimerCheckMessages = new Timer(TimeSpan.FromSeconds(clearDbInterval).TotalMilliseconds);
+            TimerCheckMessages = new Timer(TimeSpan.FromSeconds(messageCheckInterval).TotalMilliseconds);
             TimerCheckMessages.Elapsed += TimerCheckMessages_Elapsed;
             TimerCheckMessages.Enabled = true;  // Upewnij się, że timer jest włączony
             TimerCheckMessages.Start();

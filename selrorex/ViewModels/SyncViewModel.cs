@@ -77,12 +77,12 @@ namespace selrorex.ViewModels
             }
 
             //need confirm
-            var Commissions = await this.objectDatabase.GetItemsDoneAsync();
+            var doneObjects = await this.objectDatabase.GetItemsDoneAsync();
             // Downloading overwrites finished but unsent objects, so the user must confirm when
             // any exist; declining leaves the local data untouched.
-            if (Commissions.Count > 0)
+            if (doneObjects.Count > 0)
             {
-                Log.Warning($"[{nameof(GetAllCommission)}] Obiektów do przekazania {Commissions.Count}");
+                Log.Warning($"[{nameof(GetAllCommission)}] Obiektów do przekazania {doneObjects.Count}");
 
                 if (!await Application.Current.MainPage.DisplayAlert("Pobierz zlecenia", "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz pobrać zlecenia?" + Environment.NewLine + Environment.NewLine + "Operacja nadpisze te dane!", "Tak", "Nie"))
                 {
@@ -154,17 +154,17 @@ namespace selrorex.ViewModels
                 }
 
 
-                var remCommisions = await this.servicesClient.GetCommissionAsync();
-                await addToLog($"Pobrano {remCommisions?.Count} zleceń z systemu...");
+                var remCommissions = await this.servicesClient.GetCommissionAsync();
+                await addToLog($"Pobrano {remCommissions?.Count} zleceń z systemu...");
 
                 // Without a commission list the download stops here, before anything else is
                 // cleared.
-                if (remCommisions == null) return false;
+                if (remCommissions == null) return false;
                 var locCommission = Startup.ServiceProvider.GetService<IDataCommission>();
                 await locCommission.DeleteAll();
-                await locCommission.AddItemsAsync(remCommisions);
+                await locCommission.AddItemsAsync(remCommissions);
 
-                await addToLog($"Zapisano {remCommisions?.Count} zleceń do bazy...");
+                await addToLog($"Zapisano {remCommissions?.Count} zleceń do bazy...");
 
 
                 var remCommissionObjects = await this.servicesClient.GetCommisionObjectAsync();
@@ -195,7 +195,7 @@ namespace selrorex.ViewModels
                 await locCommission.DeleteAllReasons();
                 await locCommission.DeleteAllRefusals();
                 await this.elementDatabase.DeleteAllProducts();
-                foreach (var item in remCommisions)
+                foreach (var item in remCommissions)
                 {
                     reasons = await this.servicesClient.GetCommissionReasonsAsync(item.CommissionId);
                     if (reasons == null)
@@ -393,7 +393,7 @@ namespace selrorex.ViewModels
                     foreach (var item in objects)
                     {
                         var isError = false;
-                        bool postReponse = false;
+                        bool postResponse = false;
 
                         // Photos, elements and survey answers are sent only for objects with
                         // IsMountedStatus 1; any other object goes straight to the final object
@@ -415,7 +415,7 @@ namespace selrorex.ViewModels
                                     }
                                     else
                                     {
-                                        PhotoRequest scPhoto = _mapper.Map<PhotoRequest>(photo);
+                                        PhotoRequest photoRequest = _mapper.Map<PhotoRequest>(photo);
 
                                         var photoPath = "";
                                         // The processed file is preferred; the original is the
@@ -436,17 +436,16 @@ namespace selrorex.ViewModels
 
                                         // The base64 image is read from disk only when the mapped
                                         // request does not already carry image data.
-                                        if (string.IsNullOrEmpty(scPhoto.Img))
+                                        if (string.IsNullOrEmpty(photoRequest.Img))
                                         {
                                             if (!string.IsNullOrEmpty(photoPath))
                                             {
-                                                byte[] ImageAsBytes = File.ReadAllBytes(photoPath);
-                                                scPhoto.Img = Convert.ToBase64String(ImageAsBytes);
+                                                photoRequest.Img = Convert.ToBase64String(File.ReadAllBytes(photoPath));
                                             }
                                         }
 
                                         //sprawdzamy czy udało się pobrać zdjęcie
-                                        if (string.IsNullOrEmpty(scPhoto.Img))
+                                        if (string.IsNullOrEmpty(photoRequest.Img))
                                         {
                                             // A photo with no image data marks the object as
                                             // failed and is saved as Lack, but execution still
@@ -461,28 +460,26 @@ namespace selrorex.ViewModels
                                             Log.Warning("[sendCommission] ObjectId={ObjectID} usunięcie info z bazy o zdjęciu {photo}", item.CommissionObjectID, photo.FullPath);
                                         }
 
-                                        postReponse = await this.servicesClient.PostPhoto(scPhoto, photoPath);
+                                        postResponse = await this.servicesClient.PostPhoto(photoRequest, photoPath);
                                         ///czasem potrzebny jest drugie wywołane, by wiadomość dotarła, ta część to obejście
-                                        if (!postReponse)
+                                        if (!postResponse)
                                         {
                                             Log.Warning($"[sendCommission].PostPhoto ObjectId={item.CommissionObjectID} pierwsze wywołanie FALSE, czekam 1s i ponowaiam");
                                             await Task.Delay(1000);
-                                            postReponse = await this.servicesClient.PostPhoto(scPhoto, photoPath);
+                                            postResponse = await this.servicesClient.PostPhoto(photoRequest, photoPath);
                                         }
 
-                                        if (postReponse)
+                                        if (postResponse)
                                         {
-                                            Log.Debug("[sendCommission] przekazano {ID} {FileName}", scPhoto.ID, photo.FileName);
+                                            Log.Debug("[sendCommission] przekazano {ID} {FileName}", photoRequest.ID, photo.FileName);
                                             // A successful post counts only after CheckPhoto
                                             // confirms the photo by its ID; only then is the local
                                             // record marked Sent.
-                                            var ret = await this.servicesClient.CheckPhoto(scPhoto.ID);
-
-                                            if (ret)
+                                            if (await this.servicesClient.CheckPhoto(photoRequest.ID))
                                             {
                                                 sentCount += 1;
 
-                                                Log.Debug("[sendCommission] CheckPhoto potwierdzono {PhotoID}", scPhoto.ID);
+                                                Log.Debug("[sendCommission] CheckPhoto potwierdzono {PhotoID}", photoRequest.ID);
 
                                                 photo.Status = "Sent";
                                                 try
@@ -491,7 +488,7 @@ namespace selrorex.ViewModels
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    Log.Error(ex, "[sendCommission] objectDatabase.AddPhoto {FileName}", scPhoto.FileName);
+                                                    Log.Error(ex, "[sendCommission] objectDatabase.AddPhoto {FileName}", photoRequest.FileName);
                                                 }
                                             }
                                             else
@@ -545,10 +542,10 @@ namespace selrorex.ViewModels
 
                                     //zmapowanie i wysyłka
                                     var requests = _mapper.Map<List<ObjectElementRequest>>(elements);
-                                    postReponse = await this.servicesClient.PostObjectElement(requests);
-                                    await addToLog(postReponse ? "przekazano" : "!!! wystąpił błąd");
+                                    postResponse = await this.servicesClient.PostObjectElement(requests);
+                                    await addToLog(postResponse ? "przekazano" : "!!! wystąpił błąd");
 
-                                    if (!postReponse)
+                                    if (!postResponse)
                                     {
                                         isError = true;
                                     }
@@ -568,10 +565,10 @@ namespace selrorex.ViewModels
                                     await addToLog($"Dla obiektu {item.City} {item.StreetWithNo} ankiet do przekazania {questions.Count}");
 
                                     var requests = _mapper.Map<List<QuestionRequest>>(questions);
-                                    postReponse = await this.servicesClient.PostQuestion(requests);
-                                    await addToLog(postReponse ? "przekazano" : "!!! wystąpił błąd");
+                                    postResponse = await this.servicesClient.PostQuestion(requests);
+                                    await addToLog(postResponse ? "przekazano" : "!!! wystąpił błąd");
 
-                                    if (!postReponse)
+                                    if (!postResponse)
                                     {
                                         isError = true;
                                     }
@@ -593,8 +590,8 @@ namespace selrorex.ViewModels
 
                             var request = _mapper.Map<CommissionObjectRequest>(item);
 
-                            postReponse = await this.servicesClient.PostObject(request);
-                            if (postReponse)
+                            postResponse = await this.servicesClient.PostObject(request);
+                            if (postResponse)
                             {
                                 await addToLog("Obiekt wysłany " + item.CommissionObjectID);
                                 item.Status = 5;
@@ -603,8 +600,8 @@ namespace selrorex.ViewModels
                                 // After the object is accepted, only photos marked Sent are
                                 // removed, the file first and then the record; a failed delete is
                                 // logged and leaves the rest of the photos to be processed.
-                                var photosp = await this.objectDatabase.GetPhotosDone(item.CommissionObjectID);
-                                foreach (var photo in photosp)
+                                var objectPhotos = await this.objectDatabase.GetPhotosDone(item.CommissionObjectID);
+                                foreach (var photo in objectPhotos)
                                 {
                                     try
                                     {
@@ -718,24 +715,22 @@ namespace selrorex.ViewModels
                         // Sent photos belong to an object whose post failed; they stay for its
                         // next upload, which counts them without sending them again.
                         if (photo.Status == "Sent") continue;
-                        var scPhoto = _mapper.Map<PhotoRequest>(photo);
+                        var photoRequest = _mapper.Map<PhotoRequest>(photo);
  
                         // Only FullPath is checked here, with no fallback to the original file as
                         // in sendCommission.
                         if (File.Exists(photo.FullPath))
                         {
-                            byte[] ImageAsBytes = File.ReadAllBytes(photo.FullPath);
-                            scPhoto.Img = Convert.ToBase64String(ImageAsBytes);
+                            photoRequest.Img = Convert.ToBase64String(File.ReadAllBytes(photo.FullPath));
 
-                            if (await this.servicesClient.PostPhoto(scPhoto,photo.FullPath))
+                            if (await this.servicesClient.PostPhoto(photoRequest,photo.FullPath))
                             {
-                                Log.Debug("[sendPhotos] przekazano {ID} {FileName}", scPhoto.ID, photo.FileName);
+                                Log.Debug("[sendPhotos] przekazano {ID} {FileName}", photoRequest.ID, photo.FileName);
 
-                                var ret = await this.servicesClient.CheckPhoto(scPhoto.ID);
-                                if (ret)
+                                if (await this.servicesClient.CheckPhoto(photoRequest.ID))
                                 {
                                     sentCount += 1;
-                                    Log.Debug("[sendPhotos] CheckPhoto potwierdzono {PhotoID}", scPhoto.ID);
+                                    Log.Debug("[sendPhotos] CheckPhoto potwierdzono {PhotoID}", photoRequest.ID);
 
                                     try
                                     {
@@ -748,7 +743,7 @@ namespace selrorex.ViewModels
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.Error(ex, "[sendPhotos] Delete problem {FileName}", scPhoto.FileName);
+                                        Log.Error(ex, "[sendPhotos] Delete problem {FileName}", photoRequest.FileName);
                                     }
                                 }
                             }
@@ -798,13 +793,13 @@ namespace selrorex.ViewModels
         async Task ClearDatabase()
         {
             Log.Warning("[ClearDatabase] użytkownik chce wyczyścić bazę danych");
-            var Commissions = await this.objectDatabase.GetItemsDoneAsync();
+            var doneObjects = await this.objectDatabase.GetItemsDoneAsync();
             bool answer;
             // The prompt is sharper when finished but unsent objects exist, but either answer path
             // leads to the same full wipe.
-            if (Commissions.Count > 0)
+            if (doneObjects.Count > 0)
             {
-                await addToLog($"[{nameof(ClearDatabase)}] Obiektów do przekazania {Commissions.Count}");
+                await addToLog($"[{nameof(ClearDatabase)}] Obiektów do przekazania {doneObjects.Count}");
 
                 answer = await Application.Current.MainPage.DisplayAlert("Baza danych", "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz wyczyść bazę?", "Tak", "Nie");
             }
