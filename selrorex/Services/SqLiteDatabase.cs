@@ -23,7 +23,7 @@ namespace selrorex.Services
         {
             get
             {
-                if (Settings.Production == 0)
+                if (Settings.Production == EnumProd.Przodek)
                 {
                     return testDb;
                 }
@@ -62,7 +62,7 @@ namespace selrorex.Services
 
         public async Task InitDB()
         {
-            if (Settings.Production == 0)
+            if (Settings.Production == EnumProd.Przodek)
             {
                 testDb = new SQLiteAsyncConnection(Settings.TestDatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, true);
                 await initDb(testDb);
@@ -83,7 +83,7 @@ namespace selrorex.Services
         /// </summary>
         public async Task Clear()
         {
-            if (Settings.Production == 0)
+            if (Settings.Production == EnumProd.Przodek)
             {
                 await clearDb(testDb);
                 await initDb(testDb);

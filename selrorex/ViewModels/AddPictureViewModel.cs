@@ -1392,13 +1392,13 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         // Names are the user id, TEST or PROD, and the time to the minute, in
         // LocalApplicationData. Settings.Production picks both the tag and the database file
         // copied.
-        var tempPath = Path.Combine(defaultDatabase, Settings.CurrentUser.UserID + "_" + (Settings.Production == 0 ? "TEST" : "PROD") + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
+        var tempPath = Path.Combine(defaultDatabase, Settings.CurrentUser.UserID + "_" + (Settings.Production == EnumProd.Przodek ? "TEST" : "PROD") + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
         var zipFilePath = tempPath + ".zip";
         var sentResult = false;
         try
         {
             Directory.CreateDirectory(tempPath);
-            if (Settings.Production == 0)
+            if (Settings.Production == EnumProd.Przodek)
             {
                 File.Copy(Settings.TestDatabasePath, Path.Combine(tempPath, Settings.TestDatabaseFilename));
             }

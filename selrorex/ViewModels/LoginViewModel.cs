@@ -57,7 +57,7 @@ namespace selrorex.ViewModels
         {
             get
             {
-                if(Settings.Production == 0) return true;
+                if(Settings.Production == EnumProd.Przodek) return true;
                 else return false;
             }
             set

@@ -124,7 +124,7 @@ namespace selrorex.ViewModels
             // Folder name is user id, TEST or PROD, and local time to the minute, e.g. user 42 in
             // production at 14:05 gives "42_PROD_2024-..._1405". Two runs in the same minute get
             // the same name, so every run, failed or not, removes its files before returning.
-            string workDirectory = Path.Combine(appData, $"{Settings.CurrentUser.UserID}" + $"_{(Settings.Production == 0 ? "TEST" : "PROD")}" + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
+            string workDirectory = Path.Combine(appData, $"{Settings.CurrentUser.UserID}" + $"_{(Settings.Production == EnumProd.Przodek ? "TEST" : "PROD")}" + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
             /// Ustal nazwę pliku do zipa
             string targetPath = workDirectory + ".zip";
             try
@@ -134,7 +134,7 @@ namespace selrorex.ViewModels
                 StatusInfo = "Kopiowanie bazy danych";
                 // Production equal to 0 means the test database; any other value sends the
                 // production one.
-                if (Settings.Production == 0)
+                if (Settings.Production == EnumProd.Przodek)
                 {
                     File.Copy(Settings.TestDatabasePath, Path.Combine(workDirectory, Settings.TestDatabaseFilename));
                 }
