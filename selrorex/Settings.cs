@@ -64,11 +64,11 @@ namespace selrorex
         public const string AppDatabaseFilename = "SelrorexApp.db3";
         private const string _databaseFilename = "Selrorex_{0}.db3";
         private const string _testDatabaseFilename = "SelrorexTest_{0}.db3";
+        public static bool ClearDbDEBUG = false;
         /// <summary>
         /// The three flags combined: the database file is created on first open and the shared
         /// cache lets connections on several threads share one cache.
         /// </summary>
-        public static bool ClearDbDEBUG = false;
         public const SQLiteOpenFlags Flags = 
             // open the database in read/write mode
             SQLiteOpenFlags.ReadWrite |

@@ -1,4 +1,4 @@
-// Find object (issue 8): remote search on the back office, choosing a site downloads it with what it
+// Find object: remote search on the back office, choosing a site downloads it with what it
 // needs and opens the add-picture page on it; local search, nothing found, clearing, nothing chosen.
 // Seed: site 1006 "Apteka Zdrowie 7" (Łódź), commission 103, customer 13, element 9008, questions 308
 // and 309; site 1007 "Apteka Zdrowie 9" (Wrocław); neither is assigned to anyone.

@@ -1,4 +1,4 @@
-// Messages (issue 8): the background check at login, the message list and page, remote commands.
+// Messages: the background check at login, the message list and page, remote commands.
 // Seed: jkowalski has plain messages 2001, 2002, 2003 (ToDownload of site 1006) and commands 2004 SENDLOG,
 // 2005 SENDALL, 2006 SENDDB, 2007 SENDPHOTOS (unknown). Each app start gets a fresh back office, and the
 // phone fetches every message and reports each as Sent before anything else.
