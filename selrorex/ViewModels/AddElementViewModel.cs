@@ -32,10 +32,10 @@ namespace selrorex.ViewModels
         /// </summary>
         public string? ObjectID { get; set; }
 
-        public AddElementViewModel(IElementDatabase elementDatabase, IDataCommissionObject commissionObject)
+        public AddElementViewModel(IElementDatabase elementDatabase, IDataCommissionObject commissionObjectDatabase)
         {
             _elementDatabase = elementDatabase;
-            _commissionObjectDatabase = commissionObject;
+            _commissionObjectDatabase = commissionObjectDatabase;
         }
 
         /// <summary>

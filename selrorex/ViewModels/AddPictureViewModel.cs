@@ -335,7 +335,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         IQuestionDatabase questionDatabase,
         IElementDatabase elementDatabase,
         IDataCommission commissionDatabase,
-        IDataCommissionObject commissionObject,
+        IDataCommissionObject commissionObjectDatabase,
         IServicesClient servicesClient
     )
     {
@@ -356,7 +356,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         _questionDB = questionDatabase;
         _commisionDB = commissionDatabase;
         _elementDB = elementDatabase;
-        _commisionObjectDB = commissionObject;
+        _commisionObjectDB = commissionObjectDatabase;
         _servicesClient = servicesClient;
 
         // Not awaited: construction does not wait for the location, and an exception from it is
@@ -711,7 +711,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
     /// Selects the object with this ID and walks customer, commission, city, object and address so
     /// the pickers match it.
     /// </summary>
-    async Task SetCommissionObject(string ObjectID)
+    async Task SetCommissionObject(string objectId)
     {
         // Handlers CustomerChanged, commissionChanged, CityChanged, ObjectChanged and LoadData
         // return at once while this flag is set. That keeps the pickers filled below from
@@ -721,11 +721,11 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         try
         {
             // Already showing this object; the finally block still resets the flag.
-            if (SelectedCommisionObject?.CommissionObjectID == ObjectID) return;
+            if (SelectedCommisionObject?.CommissionObjectID == objectId) return;
             CommissionObject forwardedCommissionObject;
             // "00" means no object and leads to a full Refresh.
-            if (ObjectID == "00") forwardedCommissionObject = null;
-            else forwardedCommissionObject = await _commisionObjectDB.GetItemAsync(ObjectID);
+            if (objectId == "00") forwardedCommissionObject = null;
+            else forwardedCommissionObject = await _commisionObjectDB.GetItemAsync(objectId);
             if (forwardedCommissionObject == null)
             {
                 // Refresh sets isSettingObject to false itself, so its LoadData does run and the
@@ -741,8 +741,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
                 await LoadCustomers();
                 if (SelectedCustomer?.CustomerID != comm.CustomerId)
                 {
-                    var cust = Customers.Where(c => c.CustomerID == comm.CustomerId)?.FirstOrDefault();
-                    SelectedCustomer = cust;
+                    SelectedCustomer = Customers.Where(c => c.CustomerID == comm.CustomerId)?.FirstOrDefault();
                 }
                 await LoadCommissions();
                 if (SelectedCommission?.CommissionId != forwardedCommissionObject.CommissionId)
@@ -867,8 +866,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
                 // keeps the object chosen by SetCommissionObject instead of looking it up again.
                 if (SelectedCommisionObject?.CommissionObjectID != ObjectID || SelectedCommisionObject?.StreetWithNo != SelectedAddress.StreetWithNo || SelectedCommisionObject?.Code != SelectedAddress.Code)
                 {
-                    var co = await _commisionObjectDB.GetItemByAddress(SelectedCommission?.CommissionId, SelectedCity?.City, SelectedObject?.Object, SelectedAddress?.StreetWithNo, SelectedAddress?.Code);
-                    SelectedCommisionObject = co;
+                    SelectedCommisionObject = await _commisionObjectDB.GetItemByAddress(SelectedCommission?.CommissionId, SelectedCity?.City, SelectedObject?.Object, SelectedAddress?.StreetWithNo, SelectedAddress?.Code);
                 }
             }
             // Covers both a cleared address and an address for which no object was found.
@@ -1041,7 +1039,6 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             Startup.DoNotCheckMail = false;
             return;
         }
-        var androidVersion = DeviceInfo.VersionString;
         // Android 13 and later (Major > 12) skip both storage requests. On other versions only
         // StorageWrite decides; the StorageRead result is not checked.
         if (DeviceInfo.Platform == DevicePlatform.Android && DeviceInfo.Version.Major > 12)
@@ -1050,7 +1047,7 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
         }
         else
         {
-            var sr = await Permissions.RequestAsync<Permissions.StorageRead>();
+            await Permissions.RequestAsync<Permissions.StorageRead>();
             if (await Permissions.RequestAsync<Permissions.StorageWrite>() != PermissionStatus.Granted)
             {
                 Log.Warning("[AddPicture.TakePhoto.{objectID}] Permissions StorageWrite not granted", objectID);
@@ -1125,16 +1122,16 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
                             // Resizing happens before rotation, so the width and height limits
                             // apply to the image as the camera stored it.
                             byte[] resizedImage = _imageResize.ResizeImage(imageOriginal, (int)destWidth, (int)destHeight);
-                            var origin = exifOri.Properties.Get<ExifEnumProperty<Orientation>>(ExifTag.Orientation);
+                            var orientation = exifOri.Properties.Get<ExifEnumProperty<Orientation>>(ExifTag.Orientation);
                             // RightTop is turned 90 degrees and LeftBottom 270 so the saved pixels
                             // are upright, and the tag on exifOri is set to TopLeft to match.
                             // Other orientations are saved unrotated.
-                            if (origin?.Value == Orientation.RightTop)
+                            if (orientation?.Value == Orientation.RightTop)
                             {
                                 resizedImage = _imageResize.Rotate(resizedImage, 90);
                                 exifOri.Properties.Set(ExifTag.Orientation, Orientation.TopLeft);
                             }
-                            if (origin?.Value == Orientation.LeftBottom)
+                            if (orientation?.Value == Orientation.LeftBottom)
                             {
                                 resizedImage = _imageResize.Rotate(resizedImage, 270);
                                 exifOri.Properties.Set(ExifTag.Orientation, Orientation.TopLeft);
@@ -1243,9 +1240,8 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             Log.Warning("[AddPicture.TakePhoto.{objectID}] is not supported on the device {EX}", objectID, fnsEx);
             await Shell.Current.DisplayAlert("Dodaj zdjęcie", "Funkcja nie wspierana na tym urządzeniu", "OK");
         }
-        catch (PermissionException pEx)
+        catch (PermissionException)
         {
-            _ = pEx;
             // Permissions not granted
             Log.Warning("[AddPicture.TakePhoto.{objectID}] Permissions not granted", objectID);
             await Shell.Current.DisplayAlert("Dodaj zdjęcie", "Brak uprawnień", "OK");
@@ -1388,11 +1384,11 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
     /// </summary>
     async Task<bool> SendFile()
     {
-        var defaultDatabase = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        var appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         // Names are the user id, TEST or PROD, and the time to the minute, in
         // LocalApplicationData. Settings.Production picks both the tag and the database file
         // copied.
-        var tempPath = Path.Combine(defaultDatabase, Settings.CurrentUser.UserID + "_" + (Settings.Production == EnumProd.Przodek ? "TEST" : "PROD") + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
+        var tempPath = Path.Combine(appDataFolder, Settings.CurrentUser.UserID + "_" + (Settings.Production == EnumProd.Przodek ? "TEST" : "PROD") + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmm"));
         var zipFilePath = tempPath + ".zip";
         var sentResult = false;
         try
@@ -1419,21 +1415,21 @@ public partial class AddPictureViewModel : BaseViewModelGen, IRecipient<ClearedD
             // Written before the log files are copied, so the archive can contain this listing.
             Log.Information("[SendFile] ostatni wpis przed wysyłką logu");
 
-            di = new DirectoryInfo(defaultDatabase);
+            di = new DirectoryInfo(appDataFolder);
             var logs = di.GetFiles("*.log").OrderByDescending(fi => fi.CreationTime).ToList();
             foreach (var log in logs)
             {
                 File.Copy(log.FullName, Path.Combine(tempPath, log.Name));
             }
             ZipFile.CreateFromDirectory(tempPath, zipFilePath);
-            SendFileRequest f = new SendFileRequest();
+            SendFileRequest request = new SendFileRequest();
             byte[] zipContent = File.ReadAllBytes(zipFilePath);
-            f.Img = Convert.ToBase64String(zipContent);
-            f.FileName = Path.GetFileName(zipFilePath);
-            f.UserID = Settings.CurrentUser.UserID;
-            f.FileType = "Logs";
-            f.Problem = "Problem z dodaniem zdjęcia";
-            sentResult = await _servicesClient.SendFile(f);
+            request.Img = Convert.ToBase64String(zipContent);
+            request.FileName = Path.GetFileName(zipFilePath);
+            request.UserID = Settings.CurrentUser.UserID;
+            request.FileType = "Logs";
+            request.Problem = "Problem z dodaniem zdjęcia";
+            sentResult = await _servicesClient.SendFile(request);
             // The temporary folder and archive are removed only after a successful upload. On
             // failure or exception they remain, and false is returned.
             if (sentResult)

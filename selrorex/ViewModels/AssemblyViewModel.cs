@@ -100,8 +100,8 @@ namespace selrorex.ViewModels
                 // When the object is not found, ReasonList keeps its previous value.
                 if (obj != null)
                 {
-                    var reasonList = await _commissionDB.GetReasons(obj.CommissionId);
-                    ReasonList = new ObservableCollection<CommissionReason>(reasonList);
+                    var reasons = await _commissionDB.GetReasons(obj.CommissionId);
+                    ReasonList = new ObservableCollection<CommissionReason>(reasons);
                 }
 
                 var list = await _elementDB.GetItemsAsync(ObjectID);
@@ -113,8 +113,7 @@ namespace selrorex.ViewModels
                 foreach (var item in Elements)
                 {
                     item.ReasonItems = ReasonList;
-                    var selReason = ReasonList?.Where(r => r.ReasonID == item.ReasonID).FirstOrDefault();
-                    item.ReasonSelected = selReason;
+                    item.ReasonSelected = ReasonList?.Where(r => r.ReasonID == item.ReasonID).FirstOrDefault();
                 }
 
             }

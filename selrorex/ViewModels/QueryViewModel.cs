@@ -267,9 +267,9 @@ namespace selrorex.ViewModels
             {
 
                 Log.Debug("[QueryVM.Refresh] ObjectID = {ObjectID}", ObjectID);
-                List<QuestionResult> queries = await questionDatabase.GetItemsAsync(ObjectID, "");
+                List<QuestionResult> loaded = await questionDatabase.GetItemsAsync(ObjectID, "");
                 // The list is replaced as a whole, so the previous selection is replaced as well.
-                Queries = new ObservableCollection<QuestionResult> (queries);
+                Queries = new ObservableCollection<QuestionResult> (loaded);
                 if (Queries?.Count > 0)
                 {
                     SelectedQuery = Queries?[0];                    
@@ -410,13 +410,13 @@ namespace selrorex.ViewModels
             // Nothing to check until the questions are loaded.
             if (Queries == null) return;
             // Only yes/no and free-text questions (types 1 and 2) are counted here.
-            List<QuestionResult> test = Queries.Where(q => q.QuestionType < 3 && q.IsMandatory && q.IsAnswered == false).ToList();
-            int cnt = test.Count();
+            List<QuestionResult> unanswered = Queries.Where(q => q.QuestionType < 3 && q.IsMandatory && q.IsAnswered == false).ToList();
+            int cnt = unanswered.Count();
             if(cnt > 0)
             {
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Ankieta", $"Brak wymaganych odpowiedzi na {cnt} pytań", "OK");
                 // Leaving is cancelled and the first missing question is selected instead.
-                SelectedQuery = test[0];
+                SelectedQuery = unanswered[0];
                 return;
             }
             // This returns to the previous page and passes QuestionDone=true back to it.

@@ -26,10 +26,6 @@ namespace selrorex.Views
             {
                 AddPictureViewModel context = this.BindingContext as AddPictureViewModel;
 
-                if (context.Customers != null)
-                {
-                    var c = context.Customers.Count;
-                }
                 // The photo check is awaited before the query runs, so the two never overlap on
                 // the same view model.
                 await context.CheckGetPhotoVisible();
