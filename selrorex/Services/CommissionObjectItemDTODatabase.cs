@@ -21,7 +21,7 @@ namespace selrorex.Services
 
         public CommissionObjectItemDTODatabase()
         {
-            Database = new SQLiteAsyncConnection(Settings.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+            Database = new SQLiteAsyncConnection(Settings.DatabasePath, Settings.Flags);
         }
     }
 }

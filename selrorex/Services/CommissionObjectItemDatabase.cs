@@ -24,7 +24,7 @@ namespace selrorex.Services
 
         public CommissionObjectItemDatabase()
         {
-            Database = new SQLiteAsyncConnection(Settings.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+            Database = new SQLiteAsyncConnection(Settings.DatabasePath, Settings.Flags);
         }
     }
 }

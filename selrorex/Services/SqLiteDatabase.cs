@@ -45,7 +45,7 @@ namespace selrorex.Services
         /// </summary>
         public async Task Init()
         {
-            AppDatabase = new SQLiteAsyncConnection(Settings.AppDatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, true);
+            AppDatabase = new SQLiteAsyncConnection(Settings.AppDatabasePath, Settings.Flags, true);
             await AppDatabase.CreateTableAsync<UserLogin>();
 
             // Clear uses the data connection, so InitDB must have run before Init when this flag
@@ -64,13 +64,13 @@ namespace selrorex.Services
         {
             if (Settings.Production == EnumProd.Przodek)
             {
-                testDb = new SQLiteAsyncConnection(Settings.TestDatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, true);
+                testDb = new SQLiteAsyncConnection(Settings.TestDatabasePath, Settings.Flags, true);
                 await initDb(testDb);
                 Serilog.Log.Information("Zainicjowana DB {TestDatabasePath}", Settings.TestDatabasePath);
             }
             else
             {
-                prodDb = new SQLiteAsyncConnection(Settings.DatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, true);
+                prodDb = new SQLiteAsyncConnection(Settings.DatabasePath, Settings.Flags, true);
                 await initDb(prodDb);
 
                 Serilog.Log.Information("Zainicjowana DB {DatabasePath}", Settings.DatabasePath);

@@ -64,7 +64,7 @@ namespace selrorex.ViewModels
             {
                 if (value)
                 {
-                    Settings.Production = 0;
+                    Settings.Production = EnumProd.Przodek;
                 }
                 else
                 {

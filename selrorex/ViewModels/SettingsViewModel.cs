@@ -26,7 +26,7 @@ public partial class SettingsViewModel : BaseViewModelGen
 		ApiAddresses = new ObservableCollection<ItemValue>();
 		// Value must match what Settings.Production holds, because Refresh picks the selected
 		// entry by it: 0 is the test base and 1 is production.
-		ApiAddresses.Add(new ItemValue { Name = "Baza testowa", Value = 0 });
+		ApiAddresses.Add(new ItemValue { Name = "Baza testowa", Value = EnumProd.Przodek });
 		ApiAddresses.Add(new ItemValue { Name = "Baza produkcyjna", Value = 1 });
 	}
 
