@@ -4,7 +4,7 @@ using System;
 namespace selrorex.Models
 {
     /// <summary>
-    /// Mirrors the tables created in initDb; keys are strings as received.
+    /// Mirrors the tables created in CreateTables; keys are strings as received.
     /// </summary>
     public class Commission
     {

@@ -116,34 +116,34 @@ namespace selrorex.Services
         {
             var q = "SELECT  ElementName, ElementID FROM CommissionProduct WHERE CommissionID = ?";
 
-            var allElemets = await db.QueryAsync<Elements>(q, CommissionId);
+            var allElements = await db.QueryAsync<Elements>(q, CommissionId);
 
             q = "SELECT  ElementName, ElementID FROM ObjectElement WHERE CommissionId = ? AND CommissionObjectID = ? ORDER BY ElementName";
 
-            var currentElemets = new List<Elements>();
+            var currentElements = new List<Elements>();
             try
             {
                 // If this query fails, nothing is removed and the full catalogue list is returned.
-                currentElemets = await db.QueryAsync<Elements>(q, CommissionId, ObjectId);
+                currentElements = await db.QueryAsync<Elements>(q, CommissionId, ObjectId);
             }
             catch(Exception e)
             {
                 Log.Error(e, $"GetUniqueElementName");
             }
             
-            if(currentElemets != null && currentElemets.Count > 0)
+            if(currentElements != null && currentElements.Count > 0)
             {
-                foreach (var item in currentElemets)
+                foreach (var item in currentElements)
                 {
                     // Removes only one catalogue entry per site element, so a name listed twice in
                     // the catalogue appears once less for each matching site element.
-                    var res = allElemets.Find(e => e.ElementName == item.ElementName);
+                    var res = allElements.Find(e => e.ElementName == item.ElementName);
                     if (res != null)
-                        allElemets.Remove(res);
+                        allElements.Remove(res);
                 }
             }
             
-            return allElemets;
+            return allElements;
         }
     }
 }

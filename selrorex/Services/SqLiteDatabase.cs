@@ -65,13 +65,13 @@ namespace selrorex.Services
             if (Settings.Production == EnumProd.Przodek)
             {
                 testDb = new SQLiteAsyncConnection(Settings.TestDatabasePath, Settings.Flags, true);
-                await initDb(testDb);
+                await CreateTables(testDb);
                 Serilog.Log.Information("Zainicjowana DB {TestDatabasePath}", Settings.TestDatabasePath);
             }
             else
             {
                 prodDb = new SQLiteAsyncConnection(Settings.DatabasePath, Settings.Flags, true);
-                await initDb(prodDb);
+                await CreateTables(prodDb);
 
                 Serilog.Log.Information("Zainicjowana DB {DatabasePath}", Settings.DatabasePath);
             }
@@ -85,54 +85,54 @@ namespace selrorex.Services
         {
             if (Settings.Production == EnumProd.Przodek)
             {
-                await clearDb(testDb);
-                await initDb(testDb);
+                await DropTables(testDb);
+                await CreateTables(testDb);
             }
             else
             {
-                await clearDb(prodDb);
-                await initDb(prodDb);
+                await DropTables(prodDb);
+                await CreateTables(prodDb);
             }
         }
 
         /// <summary>
-        /// Every data model must be listed here and in clearDb, or it will be missing after a reset
+        /// Every data model must be listed here and in DropTables, or it will be missing after a reset
         /// or left with stale data.
         /// </summary>
-        async Task initDb(SQLiteAsyncConnection _db)
+        async Task CreateTables(SQLiteAsyncConnection connection)
         {
 
-            await _db.CreateTableAsync<Commission>();
-            await _db.CreateTableAsync<CommissionObject>();
-            await _db.CreateTableAsync<PhotoCollection>();
-            await _db.CreateTableAsync<Customer>();
-            await _db.CreateTableAsync<ObjectElement>();
-            await _db.CreateTableAsync<QuestionModel>();
-            await _db.CreateTableAsync<QuestionResult>();
-            await _db.CreateTableAsync<SettingModel>();
-            await _db.CreateTableAsync<Store>();
-            await _db.CreateTableAsync<CommissionReason>();
-            await _db.CreateTableAsync<CommissionRefusal>();
-            await _db.CreateTableAsync<CommissionProduct>();
-            await _db.CreateTableAsync<Message>();
+            await connection.CreateTableAsync<Commission>();
+            await connection.CreateTableAsync<CommissionObject>();
+            await connection.CreateTableAsync<PhotoCollection>();
+            await connection.CreateTableAsync<Customer>();
+            await connection.CreateTableAsync<ObjectElement>();
+            await connection.CreateTableAsync<QuestionModel>();
+            await connection.CreateTableAsync<QuestionResult>();
+            await connection.CreateTableAsync<SettingModel>();
+            await connection.CreateTableAsync<Store>();
+            await connection.CreateTableAsync<CommissionReason>();
+            await connection.CreateTableAsync<CommissionRefusal>();
+            await connection.CreateTableAsync<CommissionProduct>();
+            await connection.CreateTableAsync<Message>();
         }
 
-        async Task clearDb(SQLiteAsyncConnection _db)
+        async Task DropTables(SQLiteAsyncConnection connection)
         {
 
-            await _db.DropTableAsync<Commission>();
-            await _db.DropTableAsync<CommissionObject>();
-            await _db.DropTableAsync<PhotoCollection>();
-            await _db.DropTableAsync<Customer>();
-            await _db.DropTableAsync<ObjectElement>();
-            await _db.DropTableAsync<QuestionModel>();
-            await _db.DropTableAsync<QuestionResult>();
-            await _db.DropTableAsync<SettingModel>();
-            await _db.DropTableAsync<Store>();
-            await _db.DropTableAsync<CommissionReason>();
-            await _db.DropTableAsync<CommissionRefusal>();
-            await _db.DropTableAsync<CommissionProduct>();
-            await _db.DropTableAsync<Message>();
+            await connection.DropTableAsync<Commission>();
+            await connection.DropTableAsync<CommissionObject>();
+            await connection.DropTableAsync<PhotoCollection>();
+            await connection.DropTableAsync<Customer>();
+            await connection.DropTableAsync<ObjectElement>();
+            await connection.DropTableAsync<QuestionModel>();
+            await connection.DropTableAsync<QuestionResult>();
+            await connection.DropTableAsync<SettingModel>();
+            await connection.DropTableAsync<Store>();
+            await connection.DropTableAsync<CommissionReason>();
+            await connection.DropTableAsync<CommissionRefusal>();
+            await connection.DropTableAsync<CommissionProduct>();
+            await connection.DropTableAsync<Message>();
 
 
         }

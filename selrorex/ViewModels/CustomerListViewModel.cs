@@ -10,11 +10,11 @@ namespace selrorex.ViewModels
     {
         public Command returnCustomer { get; }
 
-        List<Customer> _listView;
-        public List<Customer> listView
+        List<Customer> _customers;
+        public List<Customer> Customers
         {
-            get { return _listView; }
-            set { SetProperty(ref _listView, value); }
+            get { return _customers; }
+            set { SetProperty(ref _customers, value); }
         }
 
         public CustomerListViewModel(ICustomerDatabase customerDatabase)
@@ -25,7 +25,7 @@ namespace selrorex.ViewModels
 
         async Task Load(ICustomerDatabase customerDatabase)
         {
-            listView = await customerDatabase.GetItemsAsync();
+            Customers = await customerDatabase.GetItemsAsync();
         }
         async void returnCustomer_Tap(object obj)
         {

@@ -79,8 +79,7 @@ namespace selrorex.ViewModels
                 }
 
                 Log.Debug("Wyszukiwanie lokalne");
-                var temp = await _db.GetItemsWithNameAsync();
-                source = temp;
+                source = await _db.GetItemsWithNameAsync();
                 List<CommissionObjectWithName> sourceFiltered;
                 query = query.ToLowerInvariant();
                 sourceFiltered = source.FindAll(o => o.City.ToLowerInvariant().Contains(query) | o.Object.ToLowerInvariant().Contains(query) | o.StreetWithNo.ToLowerInvariant().Contains(query));
@@ -131,14 +130,14 @@ namespace selrorex.ViewModels
             }
 
         }
-        public async Task<bool> DownloadObject(string isFromMessage = "")
+        public async Task<bool> DownloadObject(string messageId = "")
         {
-            Stopwatch lStopWatch = new Stopwatch();
-            lStopWatch.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             int serviceDownloadCount = 0;
             StatusInfo = "Szukanie obiektu lokalnie";
-            var _objectDB = Startup.ServiceProvider.GetRequiredService<IDataCommissionObject>();
-            var localObject = await _objectDB.GetItemAsync(SelectedItem.CommissionObjectID);
+            var objectDB = Startup.ServiceProvider.GetRequiredService<IDataCommissionObject>();
+            var localObject = await objectDB.GetItemAsync(SelectedItem.CommissionObjectID);
             int saveResponse = 0;
             string objectId = SelectedItem.CommissionObjectID;
             if (localObject == null)
@@ -146,7 +145,7 @@ namespace selrorex.ViewModels
                 
                 StatusInfo = "Pobieranie obiektu " + objectId; 
                 localObject = await _servicesClient.GetObjectByIdAsync(objectId);
-                if (localObject?.CommissionObjectID != null) saveResponse =  await _objectDB.SaveObjectAsync(localObject);
+                if (localObject?.CommissionObjectID != null) saveResponse =  await objectDB.SaveObjectAsync(localObject);
                 if (saveResponse == 0)
                 {
                     await ShowToast("Błąd pobrania obiektu z bazy zdalnej", 5);
@@ -173,14 +172,14 @@ namespace selrorex.ViewModels
 
             }
             StatusInfo = "Szukanie zlecenia dla obiektu lokalnie";
-            var _commissionDB = Startup.ServiceProvider.GetRequiredService<IDataCommission>();
-            var localCommision = await _commissionDB.GetItemAsync(SelectedItem.CommissionId ?? localObject.CommissionId);
-            if (localCommision == null)
+            var commissionDB = Startup.ServiceProvider.GetRequiredService<IDataCommission>();
+            var localCommission = await commissionDB.GetItemAsync(SelectedItem.CommissionId ?? localObject.CommissionId);
+            if (localCommission == null)
             {
                 StatusInfo = "Pobieranie zlecenia dla obiektu " + objectId;
                 saveResponse = 0;
-                localCommision = await _servicesClient.GetCommissionByIdAsync(objectId);
-                if (localCommision?.CommissionId != null) saveResponse = await _commissionDB.AddItemAsync(localCommision);
+                localCommission = await _servicesClient.GetCommissionByIdAsync(objectId);
+                if (localCommission?.CommissionId != null) saveResponse = await commissionDB.AddItemAsync(localCommission);
                 if (saveResponse == 0)
                 {
                     
@@ -190,14 +189,14 @@ namespace selrorex.ViewModels
                 serviceDownloadCount += 1;
             }
             StatusInfo = "Szukanie klienta dla obiektu lokalnie";
-            var _customerDB = Startup.ServiceProvider.GetRequiredService<ICustomerDatabase>();
-            var localCustomer = await _customerDB.GetItemAsync(localCommision.CustomerId);
+            var customerDB = Startup.ServiceProvider.GetRequiredService<ICustomerDatabase>();
+            var localCustomer = await customerDB.GetItemAsync(localCommission.CustomerId);
             if (localCustomer == null)
             {
-                StatusInfo = "Pobieranie klienta dla obiektu " + localCommision.CustomerId;
+                StatusInfo = "Pobieranie klienta dla obiektu " + localCommission.CustomerId;
                 saveResponse = 0;
-                localCustomer = await _servicesClient.GetCustomerByIdAsync(localCommision.CustomerId);
-                if (localCustomer?.CustomerID != null) saveResponse = await _customerDB.AddItemAsync(localCustomer);
+                localCustomer = await _servicesClient.GetCustomerByIdAsync(localCommission.CustomerId);
+                if (localCustomer?.CustomerID != null) saveResponse = await customerDB.AddItemAsync(localCustomer);
 
                 if (saveResponse == 0)
                 {
@@ -206,12 +205,12 @@ namespace selrorex.ViewModels
                 }
                 serviceDownloadCount += 1;
             }
-            if (!string.IsNullOrEmpty(isFromMessage))
+            if (!string.IsNullOrEmpty(messageId))
             {
-                Log.Debug("[{Source}] pobrany obiekt {objectID} z wiadomości {messageID}", nameof(DownloadObject), localObject.CommissionObjectID, isFromMessage);
+                Log.Debug("[{Source}] pobrany obiekt {objectID} z wiadomości {messageID}", nameof(DownloadObject), localObject.CommissionObjectID, messageId);
                 try
                 {
-                    var msg = await _messageDB.GetItemAsync(isFromMessage);
+                    var msg = await _messageDB.GetItemAsync(messageId);
                     if (msg != null)
                     {
                         msg.Status = "Done";
@@ -223,12 +222,12 @@ namespace selrorex.ViewModels
                 }
                 catch (Exception e)
                 {
-                    Log.Error(e, "[{Source}] błąd zmiany statusu wiadomości {messageId}", nameof(DownloadObject), isFromMessage);
+                    Log.Error(e, "[{Source}] błąd zmiany statusu wiadomości {messageId}", nameof(DownloadObject), messageId);
                 }
 
             }
-            lStopWatch.Stop();
-            if (serviceDownloadCount > 0) Log.Debug("{Source} wykonano poziom {level} w {time} ms", nameof(DownloadObject), serviceDownloadCount, lStopWatch.ElapsedMilliseconds);
+            stopwatch.Stop();
+            if (serviceDownloadCount > 0) Log.Debug("{Source} wykonano poziom {level} w {time} ms", nameof(DownloadObject), serviceDownloadCount, stopwatch.ElapsedMilliseconds);
             return true;
         }
 

@@ -31,7 +31,7 @@ namespace selrorex.ViewModels
 
         bool LoginTest;
         IUserLoginDataBase _db;
-        private readonly IServicesClient _sc;
+        private readonly IServicesClient _servicesClient;
         private readonly ISettingDatabase _settingDb;
         private readonly ISqLiteDatabase _appDb;
 
@@ -48,7 +48,7 @@ namespace selrorex.ViewModels
             Username = user.UserID;
             Password = user.Password;
             _db = db;
-            _sc = servicesClient;
+            _servicesClient = servicesClient;
             _appDb = appDb;
             _settingDb = settingDatabase;
 
@@ -74,42 +74,42 @@ namespace selrorex.ViewModels
 
             }
         }
-        public async Task<bool> LoginAllready()
+        public async Task<bool> LoginAlready()
         {
             IsBusy = true;
             if(Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
                 IsBusy = false;
                 await Shell.Current.DisplayAlert("Uwaga!", "Brak połączenia z internetem", "OK");
-                Log.Warning("[LoginAllready] Brak połączenia z internetem");
+                Log.Warning("[LoginAlready] Brak połączenia z internetem");
             }
             IsBusy = true;
             try
             {
                 if (LoginTest) return false;
 
-                var t = await _db.GetUsersAsync();
-                if (t.Count == 0)
+                var users = await _db.GetUsersAsync();
+                if (users.Count == 0)
                 {
                     return false;
                 }
                 if (Settings.ReLogin)
                 {
-                    Username = t[0].UserID;
+                    Username = users[0].UserID;
                     OnPropertyChanged(nameof(IsTest));
                     return false;
                 }
-                if (string.IsNullOrEmpty(t[0].Token))
+                if (string.IsNullOrEmpty(users[0].Token))
                 {
-                    Username = t[0].UserID;
+                    Username = users[0].UserID;
                     Settings.LoginRequired = true;
                 }
-                if (DateTimeOffset.Compare(t[0].LastLogin, DateTimeOffset.UtcNow.AddHours(-2)) < 0)
+                if (DateTimeOffset.Compare(users[0].LastLogin, DateTimeOffset.UtcNow.AddHours(-2)) < 0)
                 {
                     Settings.LoginRequired = true;
                 }
-                Settings.CurrentUser = t[0];
-                Settings.Production = t[0].Production;
+                Settings.CurrentUser = users[0];
+                Settings.Production = users[0].Production;
                 await _appDb.InitDB();
 
                 await Startup.CheckMessages();
@@ -120,7 +120,7 @@ namespace selrorex.ViewModels
                     await Task.Run(async () => await LoginSilent(Settings.CurrentUser));
                 }
                
-                var settings = await _sc.GetSettings();
+                var settings = await _servicesClient.GetSettings();
                 if (settings != null) await _settingDb.AddItemsAsync(settings);
                 await Shell.Current.GoToAsync($"//{nameof(MainPage)}");
             }
@@ -181,7 +181,7 @@ namespace selrorex.ViewModels
         {
             bool lReturn = false;
             UserLogin responseUser = new UserLogin();
-            responseUser = await _sc.login(user);
+            responseUser = await _servicesClient.login(user);
 
             if (responseUser != null)
             {
@@ -201,7 +201,7 @@ namespace selrorex.ViewModels
                 Log.Information("[{Method}] OK for {USER}", nameof(LoginSilent), user.UserID);
                 Settings.ReLogin = false;
                 Log.Debug("[{Method}] pobieranie ustawień", nameof(LoginSilent));
-                var settings = await _sc.GetSettings();
+                var settings = await _servicesClient.GetSettings();
                 if (settings != null) await _settingDb.AddItemsAsync(settings);
 
                 

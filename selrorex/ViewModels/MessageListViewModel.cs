@@ -146,7 +146,7 @@ namespace selrorex.ViewModels
                                     {
                                         // Only a successful upload moves the command to "Done";
                                         // after a failure it stays "Sent".
-                                        await ConfirmCommand(item, "Done");
+                                        await SetCommandStatus(item, "Done");
                                     }
                                     Startup.DoNotCheckMail = false;
                                 });
@@ -163,7 +163,7 @@ namespace selrorex.ViewModels
                                     var sendTest = await _servicesClient.SendFile(sendFile);
                                     if (sendTest)
                                     {
-                                        await ConfirmCommand(item, "Done");
+                                        await SetCommandStatus(item, "Done");
                                     }
                                     Startup.DoNotCheckMail = false;
                                 });
@@ -175,7 +175,7 @@ namespace selrorex.ViewModels
                                     var sendTest = await _problem.SendFile(false);
                                     if (sendTest)
                                     {
-                                        await ConfirmCommand(item, "Done");
+                                        await SetCommandStatus(item, "Done");
                                     }
                                     Startup.DoNotCheckMail = false;
                                 });
@@ -194,11 +194,11 @@ namespace selrorex.ViewModels
         /// The status changes only from "ToSend" or "Sent", so a message already "Done", "Read" or
         /// "Deleted" keeps its state. Throws if msg.Status is null.
         /// </summary>
-        public async Task ConfirmCommand(Models.Message msg, string Status) 
+        public async Task SetCommandStatus(Models.Message msg, string status) 
         {
             if (msg.Status.Equals("ToSend") || msg.Status.Equals("Sent"))
             {
-                msg.Status = Status;
+                msg.Status = status;
                 await _messageDB.AddItemAsync(msg);
                 await _servicesClient.PostMessageStatusAsync(msg);
             }

@@ -95,51 +95,51 @@ public partial class SettingsViewModel : BaseViewModelGen
 	[RelayCommand]
 	private async Task CheckPermissions()
 	{
-		bool checkTest = false;
+		bool anyMissing = false;
 		string checkText = "Brak uprawnień:\r\n";
 		Log.Debug("[SettingsVM] CheckPermissions");
 
 		// Location counts as granted if either when-in-use or always is granted. Always is checked
 		// only when when-in-use is missing.
-		PermissionStatus Status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
-		if (Status != PermissionStatus.Granted)
+		PermissionStatus status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+		if (status != PermissionStatus.Granted)
         {
             Log.Warning($"[SettingsVM.CheckPermissions] Permissions LocationWhenInUse not granted");
-            Status = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
-            if (Status != PermissionStatus.Granted)
+            status = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
+            if (status != PermissionStatus.Granted)
             {
                 Log.Warning($"[SettingsVM.CheckPermissions] Permissions LocationAlways not granted");
                 checkText += "- Lokalizacja\r\n";
-                checkTest = true;
+                anyMissing = true;
             }
         }
 
-        Status = await Permissions.CheckStatusAsync<Permissions.Camera>();
-		if (Status != PermissionStatus.Granted)
+        status = await Permissions.CheckStatusAsync<Permissions.Camera>();
+		if (status != PermissionStatus.Granted)
 		{
 			Log.Warning($"[SettingsVM.CheckPermissions] Permissions Camera not granted");
 			checkText += "- Aparat\r\n";
-			checkTest = true;
+			anyMissing = true;
 		}
 
-		Status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
-		if (Status != PermissionStatus.Granted)
+		status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+		if (status != PermissionStatus.Granted)
 		{
 			Log.Warning($"[SettingsVM.CheckPermissions] Permissions StorageRead not granted");
 			checkText += "- Pamięć (odczyt)\r\n";
-			checkTest = true;
+			anyMissing = true;
 		}
 
-		Status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
-		if (Status != PermissionStatus.Granted)
+		status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
+		if (status != PermissionStatus.Granted)
 		{
 			Log.Warning($"[SettingsVM.CheckPermissions] Permissions StorageWrite not granted");
 			checkText += "- Pamięć (zapis)\r\n";
-			checkTest = true;
+			anyMissing = true;
 		}
 
 		// One alert lists every missing permission, one line each.
-		if(checkTest)
+		if(anyMissing)
         {
 			await Application.Current.MainPage.DisplayAlert("Uprawnienia", checkText, "OK");
 		}

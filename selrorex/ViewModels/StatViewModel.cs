@@ -23,9 +23,9 @@ public partial class StatViewModel : BaseViewModelGen
 	private IDataCommissionObject _commisionObjectDB;
 	private readonly ICustomerDatabase _customerDB;
 
-	public StatViewModel(IDataCommissionObject dataCommission, ICustomerDatabase customerDatabase)
+	public StatViewModel(IDataCommissionObject commissionObjectDatabase, ICustomerDatabase customerDatabase)
 	{
-		_commisionObjectDB = dataCommission;
+		_commisionObjectDB = commissionObjectDatabase;
 		_customerDB = customerDatabase;
 	}
 
@@ -38,29 +38,29 @@ public partial class StatViewModel : BaseViewModelGen
 			// The new list is assigned before filling it, so if a query throws, the counts added
 			// so far stay shown.
 			StatItems = new ObservableCollection<ItemValue>();
-			var x = await _customerDB.GetItemsAsync();
-			StatItems.Add(new ItemValue { Name = "Wszyskich Klientów", Value = x.Count });
+			var customers = await _customerDB.GetItemsAsync();
+			StatItems.Add(new ItemValue { Name = "Wszyskich Klientów", Value = customers.Count });
 
-			var y = await _commisionObjectDB.GetItemsAsync();
-			StatItems.Add(new ItemValue { Name = "Wszyskich Obiektów", Value = y.Count });
+			var objects = await _commisionObjectDB.GetItemsAsync();
+			StatItems.Add(new ItemValue { Name = "Wszyskich Obiektów", Value = objects.Count });
 
 			// All object counts come from the one list fetched above. IsMountedStatus and Status
 			// are separate fields, so one object can be counted under both.
-			var z = y.FindAll(o => o.IsMountedStatus == 1);
-			StatItems.Add(new ItemValue { Name = "Zamontowanych Obiektów", Value = z.Count });
+			var matching = objects.FindAll(o => o.IsMountedStatus == 1);
+			StatItems.Add(new ItemValue { Name = "Zamontowanych Obiektów", Value = matching.Count });
 
-			z = y.FindAll(o => o.IsMountedStatus == 2);
-			StatItems.Add(new ItemValue { Name = "Odmowa realizacja dla Obiektów", Value = z.Count });
+			matching = objects.FindAll(o => o.IsMountedStatus == 2);
+			StatItems.Add(new ItemValue { Name = "Odmowa realizacja dla Obiektów", Value = matching.Count });
 
-			z = y.FindAll(o => o.Status == 4);
-			StatItems.Add(new ItemValue { Name = "Zakończonych Obiektów", Value = z.Count });
+			matching = objects.FindAll(o => o.Status == 4);
+			StatItems.Add(new ItemValue { Name = "Zakończonych Obiektów", Value = matching.Count });
 
-			z = y.FindAll(o => o.Status == 5);
-			StatItems.Add(new ItemValue { Name = "Przekazanych Obiektów", Value = z.Count });
+			matching = objects.FindAll(o => o.Status == 5);
+			StatItems.Add(new ItemValue { Name = "Przekazanych Obiektów", Value = matching.Count });
 
 			// Counts the photos GetAllPhotos returns.
-			var l = await _commisionObjectDB.GetAllPhotos();
-			StatItems.Add(new ItemValue { Name = "Zdjęć do przekazania", Value = l.Count });
+			var photos = await _commisionObjectDB.GetAllPhotos();
+			StatItems.Add(new ItemValue { Name = "Zdjęć do przekazania", Value = photos.Count });
 		}
 		catch (Exception ex)
 		{

@@ -18,7 +18,7 @@ namespace selrorex.Views
             base.OnAppearing();
             if (BindingContext != null)
             {
-                await (BindingContext as LoginViewModel).LoginAllready();
+                await (BindingContext as LoginViewModel).LoginAlready();
             }
         }
     }
