@@ -91,9 +91,6 @@ namespace selrorex.Models
         {
             if (!string.IsNullOrEmpty(ReasonID))
             {
-                System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-                sw.Start();
-
                 if (ReasonItems == null)
                 {
                     var reasons = await Settings.CommisionDB.GetReasons(this.CommissionId);
@@ -101,8 +98,6 @@ namespace selrorex.Models
                 }
 
                 ReasonSelected = ReasonItems.Where(r => r.ReasonID == ReasonID).FirstOrDefault();
-
-                sw.Stop();
             }
             else
             {

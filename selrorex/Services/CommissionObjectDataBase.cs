@@ -65,8 +65,7 @@ namespace selrorex.Services
 
         public async Task<List<Objects>> GetObjects(string CommissionId, string City)
         {
-            string query;
-            query = "SELECT DISTINCT Object FROM CommissionObject WHERE CommissionId = ? AND City = ? AND IsDone = 0 ORDER BY Object";
+            var query = "SELECT DISTINCT Object FROM CommissionObject WHERE CommissionId = ? AND City = ? AND IsDone = 0 ORDER BY Object";
             return await db.QueryAsync<Objects>(query, CommissionId, City);
         }
 

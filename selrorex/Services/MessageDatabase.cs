@@ -60,11 +60,11 @@ namespace selrorex.Services
             {
                 if (await GetItemAsync(item.MessageID) == null)
                 {
-                    var result = await db.InsertAsync(item);
+                    await db.InsertAsync(item);
                 }
                 else
                 {
-                    var result2 = await db.UpdateAsync(item);
+                    await db.UpdateAsync(item);
                 }
             }
 
@@ -74,11 +74,11 @@ namespace selrorex.Services
         {
             if (await GetItemAsync(item.MessageID) == null)
             {
-                var result = await db.InsertAsync(item);
+                await db.InsertAsync(item);
             }
             else
             {
-                var result2 = await db.UpdateAsync(item);
+                await db.UpdateAsync(item);
             }
             return true;
         }

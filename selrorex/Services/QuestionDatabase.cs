@@ -193,8 +193,7 @@ namespace selrorex.Services
         {
             foreach (var result in results)
             {
-                var _result = await SaveResultAsync(result);
-                if (_result != 1)
+                if (await SaveResultAsync(result) != 1)
                 {
                     Serilog.Log.Warning("QuestionDB.{Source} problem z zapisem ID={QuestionID}", "SaveResultsAsync", result.QuestionID);
                 }

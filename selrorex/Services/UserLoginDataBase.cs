@@ -74,9 +74,8 @@ namespace selrorex.Services
         /// </summary>
         public async Task<bool> DeleteUserAsync(UserLogin user)
         {
-            bool lReturn = true;
             await _database.DeleteAsync(user);
-            return lReturn;
+            return true;
         }
 
     }

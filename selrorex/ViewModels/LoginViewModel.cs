@@ -180,8 +180,7 @@ namespace selrorex.ViewModels
         public async Task<bool> LoginSilent(UserLogin user)
         {
             bool lReturn = false;
-            UserLogin responseUser = new UserLogin();
-            responseUser = await _servicesClient.login(user);
+            UserLogin responseUser = await _servicesClient.login(user);
 
             if (responseUser != null)
             {

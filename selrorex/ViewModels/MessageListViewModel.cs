@@ -119,7 +119,7 @@ namespace selrorex.ViewModels
                     // message, before any command it carries is run.
                     item.Status = "Sent";
                     await _messageDB.AddItemAsync(item);
-                    var testPost = await _servicesClient.PostMessageStatusAsync(item);
+                    await _servicesClient.PostMessageStatusAsync(item);
                     if (item.AresCommand)
                     {
                         // Example: 3 received messages, one of them a command, gives a result of
@@ -270,7 +270,7 @@ namespace selrorex.ViewModels
             {
                 var msg = _mapper.Map<Message>(messageDisplay);
                 await _messageDB.AddItemAsync(msg);
-                var test = await _servicesClient.PostMessageStatusAsync(msg);
+                await _servicesClient.PostMessageStatusAsync(msg);
             }
             catch (System.Exception e)
             {

@@ -79,8 +79,7 @@ namespace selrorex.ViewModels
         async Task getMessage()
         {
             _message = await _messageDB.GetItemAsync(MessageID);
-            var MessageDisplay = _mapper.Map<MessageDisplay>(_message);
-            MessageItem = MessageDisplay;
+            MessageItem = _mapper.Map<MessageDisplay>(_message);
         }
         /// <summary>
         /// Does nothing without a MessageID from the navigation query.
@@ -94,7 +93,7 @@ namespace selrorex.ViewModels
                 bool downloadOK = false;
                 // The single "|" evaluates both comparisons; either match counts as already
                 // handled.
-                if (!(_message.Status.ToString().Equals("Read")|_message.Status.ToString().Equals("Done")))
+                if (!(_message.Status.Equals("Read")|_message.Status.Equals("Done")))
                 {
                     // A message that links a job object stays unread until its object is
                     // downloaded; the download runs on the main thread and is not awaited here.
@@ -122,7 +121,7 @@ namespace selrorex.ViewModels
                         _message.Status = "Read";
                         MessageItem.Status = "Read";
                         await _messageDB.AddItemAsync(_message);
-                        var test = await _servicesClient.PostMessageStatusAsync(_message);
+                        await _servicesClient.PostMessageStatusAsync(_message);
                     }
                 }
                 else
@@ -152,7 +151,7 @@ namespace selrorex.ViewModels
                     MessageItem.Status = "Deleted";
                     var msg = _mapper.Map<Message>(MessageItem);
                     await _messageDB.AddItemAsync(msg);
-                    var test = await _servicesClient.PostMessageStatusAsync(msg);
+                    await _servicesClient.PostMessageStatusAsync(msg);
                 }
                 catch (Exception e)
                 {

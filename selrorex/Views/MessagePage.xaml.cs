@@ -27,7 +27,6 @@ namespace selrorex.Views
             if (BindingContext != null)
             {
                 var vm = BindingContext as MessageViewModel;
-                var po = vm.MessageID;
                 // This runs on every appearance, including when navigating back to this page.
                 await vm.CheckQuery();
             }
