@@ -84,7 +84,7 @@ namespace selrorex.ViewModels
             {
                 Log.Warning($"[{nameof(GetAllCommission)}] Obiektów do przekazania {doneObjects.Count}");
 
-                if (!await Application.Current.MainPage.DisplayAlert("Pobierz zlecenia", "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz pobrać zlecenia?" + Environment.NewLine + Environment.NewLine + "Operacja nadpisze te dane!", "Tak", "Nie"))
+                if (!await confirmOverwrite("Pobierz zlecenia"))
                 {
                     return;
                 }
@@ -116,6 +116,11 @@ namespace selrorex.ViewModels
 
             await Application.Current.MainPage.DisplayToastAsync(options);
         }
+
+        /// <summary>
+        /// Asked before a download overwrites finished objects that are still unsent.
+        /// </summary>
+        Task<bool> confirmOverwrite(string title) => Application.Current.MainPage.DisplayAlert(title, "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz pobrać zlecenia?" + Environment.NewLine + Environment.NewLine + "Operacja nadpisze te dane!", "Tak", "Nie");
 
         async Task<bool> getCommissions()
         {
@@ -338,7 +343,7 @@ namespace selrorex.ViewModels
             await this.sendPhotos();
 
             if ((await this.objectDatabase.GetItemsDoneAsync()).Count > 0
-                && !await Application.Current.MainPage.DisplayAlert("Aktualizuj zlecenia", "W bazie są obiekty do przekazania." + Environment.NewLine + "Na pewno chcesz pobrać zlecenia?" + Environment.NewLine + Environment.NewLine + "Operacja nadpisze te dane!", "Tak", "Nie"))
+                && !await confirmOverwrite("Aktualizuj zlecenia"))
             {
                 return;
             }
