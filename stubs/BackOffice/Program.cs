@@ -16,7 +16,8 @@ var app = builder.Build();
 
 var dataDir = builder.Configuration["data"] ?? Environment.GetEnvironmentVariable("SELROREX_BACKOFFICE_DATA")
     ?? Path.Combine(Directory.GetCurrentDirectory(), "backoffice-data");
-var db = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")))!.AsObject();
+var seed = Path.Combine(AppContext.BaseDirectory, "seed.json");
+var db = JsonNode.Parse(File.ReadAllText(seed))!.AsObject();
 foreach (var table in new[] { "answers", "photos", "files", "devices" }) db[table] ??= new JsonArray();
 var tokens = new ConcurrentDictionary<string, string>(); // token -> UserID
 var postedObjects = new HashSet<string>();
@@ -27,11 +28,14 @@ var nodeOptions = new JsonNodeOptions { PropertyNameCaseInsensitive = true };
 JsonArray T(string table) => db[table]!.AsArray();
 JsonNode? Find(string table, string key, string value) => T(table).FirstOrDefault(n => S(n, key) == value);
 JsonArray Where(string table, Func<JsonNode, bool> pred) => new(T(table).Where(n => pred(n!)).Select(n => n!.DeepClone()).ToArray());
+IResult RowsIn(string table, string key, ISet<string> ids) => J(Where(table, r => ids.Contains(S(r, key))));
+IResult RowsOf(string table, string key, string value) => J(Where(table, r => S(r, key) == value));
 IEnumerable<JsonNode> Items(JsonNode body) => body is JsonArray a ? a.OfType<JsonNode>() : [body];
 IResult J(JsonNode? n) => Results.Json(n, json);
 IResult Err(int status, string text) => Results.Json(new JsonObject { ["Message"] = text }, json, statusCode: status);
 IResult One(JsonNode? n) => n == null ? Err(404, "Nie znaleziono") : J(n.DeepClone());
 IResult Ok() => J(new JsonObject { ["Status"] = "OK" });
+IResult Check(string idKey, string id, bool found) => J(new JsonObject { [idKey] = id, ["Status"] = found ? "OK" : "NOT_FOUND" });
 
 // Sites are assigned to a user through Executor; the user's commissions and customers follow from them.
 HashSet<string> UserObjects(string user, string key) => T("objects").Where(o => S(o, "Executor") == user).Select(o => S(o, key)).ToHashSet();
@@ -40,6 +44,7 @@ HashSet<string> UserCustomers(string user)
     var commissions = UserObjects(user, "CommissionId");
     return T("commissions").Where(c => commissions.Contains(S(c, "CommissionId"))).Select(c => S(c, "CustomerId")).ToHashSet();
 }
+string CommissionOfObject(JsonNode b) => S(Find("objects", "CommissionObjectID", S(b, "CommissionObjectID")), "CommissionId");
 
 JsonObject Upsert(string table, string key, JsonNode item)
 {
@@ -84,26 +89,21 @@ Api("/api/user", b =>
 }, open: true);
 
 Api("/api/MOBILE_CHECK_CONNECTION", b => Ok());
-Api("/api/MOBILE_GET_CUSTOMER", b => { var ids = UserCustomers(S(b, "UserID")); return J(Where("customers", c => ids.Contains(S(c, "CustomerID")))); });
-Api("/api/MOBILE_GET_COMMISSION", b => { var ids = UserObjects(S(b, "UserID"), "CommissionId"); return J(Where("commissions", c => ids.Contains(S(c, "CommissionId")))); });
-Api("/api/MOBILE_GET_COMMISSIONOBJECTS", b => J(Where("objects", o => S(o, "Executor") == S(b, "UserID"))));
-Api("/api/MOBILE_GET_STORE", b => { var ids = UserObjects(S(b, "UserID"), "CommissionId"); return J(Where("store", s => ids.Contains(S(s, "CommissionID")))); });
-Api("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT", b => { var ids = UserObjects(S(b, "UserID"), "CommissionObjectID"); return J(Where("elements", e => ids.Contains(S(e, "CommissionObjectID")))); });
-Api("/api/MOBILE_GET_COMMISSIONQUESTION", b => { var ids = UserObjects(S(b, "UserID"), "CommissionId"); return J(Where("questions", q => ids.Contains(S(q, "CommissionID")))); });
-Api("/api/MOBILE_GET_COMMISSIONPRODUCTS", b => J(Where("products", p => S(p, "CommissionID") == S(b, "CommissionID"))));
-Api("/api/MOBILE_GET_COMMISSIONREASONS", b => J(Where("reasons", r => S(r, "CommissionID") == S(b, "CommissionID"))));
-Api("/api/MOBILE_GET_COMMISSIONREFUSAL", b => J(Where("refusals", r => S(r, "CommissionID") == S(b, "CommissionID"))));
+Api("/api/MOBILE_GET_CUSTOMER", b => RowsIn("customers", "CustomerID", UserCustomers(S(b, "UserID"))));
+Api("/api/MOBILE_GET_COMMISSION", b => RowsIn("commissions", "CommissionId", UserObjects(S(b, "UserID"), "CommissionId")));
+Api("/api/MOBILE_GET_COMMISSIONOBJECTS", b => RowsOf("objects", "Executor", S(b, "UserID")));
+Api("/api/MOBILE_GET_STORE", b => RowsIn("store", "CommissionID", UserObjects(S(b, "UserID"), "CommissionId")));
+Api("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT", b => RowsIn("elements", "CommissionObjectID", UserObjects(S(b, "UserID"), "CommissionObjectID")));
+Api("/api/MOBILE_GET_COMMISSIONQUESTION", b => RowsIn("questions", "CommissionID", UserObjects(S(b, "UserID"), "CommissionId")));
+Api("/api/MOBILE_GET_COMMISSIONPRODUCTS", b => RowsOf("products", "CommissionID", S(b, "CommissionID")));
+Api("/api/MOBILE_GET_COMMISSIONREASONS", b => RowsOf("reasons", "CommissionID", S(b, "CommissionID")));
+Api("/api/MOBILE_GET_COMMISSIONREFUSAL", b => RowsOf("refusals", "CommissionID", S(b, "CommissionID")));
 
 Api("/api/MOBILE_GET_COMMISSIONOBJECTS_BY_OBJECTID", b => One(Find("objects", "CommissionObjectID", S(b, "CommissionObjectID"))));
-Api("/api/MOBILE_GET_COMMISSION_BY_OBJECTID", b =>
-    One(Find("commissions", "CommissionId", S(Find("objects", "CommissionObjectID", S(b, "CommissionObjectID")), "CommissionId"))));
+Api("/api/MOBILE_GET_COMMISSION_BY_OBJECTID", b => One(Find("commissions", "CommissionId", CommissionOfObject(b))));
 Api("/api/MOBILE_GET_CUSTOMER_BY_ID", b => One(Find("customers", "CustomerID", S(b, "CustomerID"))));
-Api("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT_BY_OBJECTID", b => J(Where("elements", e => S(e, "CommissionObjectID") == S(b, "CommissionObjectID"))));
-Api("/api/MOBILE_GET_COMMISSIONQUESTION_BY_OBJECTID", b =>
-{
-    var commission = S(Find("objects", "CommissionObjectID", S(b, "CommissionObjectID")), "CommissionId");
-    return J(Where("questions", q => S(q, "CommissionID") == commission));
-});
+Api("/api/MOBILE_GET_COMMISSIONOBJECTELEMENT_BY_OBJECTID", b => RowsOf("elements", "CommissionObjectID", S(b, "CommissionObjectID")));
+Api("/api/MOBILE_GET_COMMISSIONQUESTION_BY_OBJECTID", b => RowsOf("questions", "CommissionID", CommissionOfObject(b)));
 
 // Searches every site, assigned to anyone or to nobody.
 Api("/api/MOBILE_FIND_OBJECTS", b =>
@@ -134,7 +134,7 @@ Api("/api/MOBILE_POST_MESSAGE_STATUS", b =>
     m["Status"] = S(b, "Status");
     m["UPDDATE"] = DateTime.Now.ToString("s");
     m["UPDUSER"] = S(b, "UserID");
-    return J(m.DeepClone());
+    return One(m);
 });
 
 // A finished site is taken over whole: its fields are stored and it leaves the to-do lists.
@@ -151,11 +151,7 @@ Api("/api/v2/MOBILE_POST_OBJECT", b =>
     }
     return Ok();
 });
-Api("/api/MOBILE_CHECK_COMMISSIONOBJECT", b =>
-{
-    var id = S(b, "CommissionObjectID");
-    return J(new JsonObject { ["CommissionObjectID"] = id, ["Status"] = postedObjects.Contains(id) ? "OK" : "NOT_FOUND" });
-});
+Api("/api/MOBILE_CHECK_COMMISSIONOBJECT", b => { var id = S(b, "CommissionObjectID"); return Check("CommissionObjectID", id, postedObjects.Contains(id)); });
 
 // Known elements (by CommissionObjectElementID) are updated; new ones (id 0) get the next id.
 Api("/api/v2/MOBILE_POST_ELEMENT", b =>
@@ -186,7 +182,7 @@ Api("/api/MOBILE_POST_PHOTO", b =>
     Upsert("photos", "ID", new JsonObject { ["ID"] = S(b, "ID"), ["CommissionObjectID"] = S(b, "CommissionObjectID"), ["FileName"] = S(b, "FileName"), ["Path"] = path });
     return Ok();
 });
-Api("/api/MOBILE_CHECK_PHOTO", b => J(new JsonObject { ["ID"] = S(b, "ID"), ["Status"] = Find("photos", "ID", S(b, "ID")) != null ? "OK" : "NOT_FOUND" }));
+Api("/api/MOBILE_CHECK_PHOTO", b => Check("ID", S(b, "ID"), Find("photos", "ID", S(b, "ID")) != null));
 Api("/api/MOBILE_SEND_FILE", b =>
 {
     var path = Save(Path.Combine("files", S(b, "UserID")), S(b, "FileName"), S(b, "Img"), keepEarlier: true);
@@ -196,7 +192,7 @@ Api("/api/MOBILE_SEND_FILE", b =>
     return Ok();
 });
 
-app.Logger.LogInformation("Back office: seed {Seed}, data folder {Data}", Path.Combine(AppContext.BaseDirectory, "seed.json"), dataDir);
+app.Logger.LogInformation("Back office: seed {Seed}, data folder {Data}", seed, dataDir);
 app.Run();
 
 static string S(JsonNode? n, string key) => n is JsonObject o ? o[key]?.ToString() ?? "" : "";
