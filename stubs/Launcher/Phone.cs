@@ -227,7 +227,7 @@ public sealed class Phone : IDisposable
         switch (element)
         {
             case Label l:
-                var text = l.FormattedText?.ToString() ?? l.Text;
+                var text = TextOf(l);
                 label = text;
                 if (l.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                     Add($"[link] {text}", text, () => TapRecognizers(l.GestureRecognizers, l));
@@ -255,7 +255,7 @@ public sealed class Phone : IDisposable
                 Add($"[checkbox] {label}: {(c.IsChecked ? "on" : "off")}", null);
                 return;
             case RadioButton r:
-                Add($"[radio] {r.Content} {(r.IsChecked ? "(x)" : "( )")}", r.Content?.ToString(), () => r.IsChecked = true);
+                Add($"[radio] {r.Content} {(r.IsChecked ? "(x)" : "( )")}", TextOf(r), () => r.IsChecked = true);
                 return;
             case Picker p:
                 string chosen = p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "-";
@@ -328,18 +328,21 @@ public sealed class Phone : IDisposable
     {
         if (element is VisualElement { IsVisible: false })
             yield break;
-        string text = element switch
-        {
-            Label l => l.FormattedText?.ToString() ?? l.Text,
-            RadioButton r => r.Content?.ToString(),
-            _ => null,
-        };
+        string text = TextOf(element);
         if (!string.IsNullOrWhiteSpace(text))
             yield return text;
         foreach (var child in ((IElementController)element).LogicalChildren)
             foreach (var inner in Texts(child))
                 yield return inner;
     }
+
+    // The text a row shows for a label or radio button, on the screen and for Select alike.
+    static string TextOf(Element element) => element switch
+    {
+        Label l => l.FormattedText?.ToString() ?? l.Text,
+        RadioButton r => r.Content?.ToString(),
+        _ => null,
+    };
 
     static void TapRecognizers(IList<IGestureRecognizer> recognizers, View label)
     {
