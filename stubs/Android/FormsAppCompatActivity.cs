@@ -60,6 +60,8 @@ namespace Xamarin.Forms.Platform.Android
         static void OnCarouselPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var carousel = (CarouselView)sender;
+            if (e.PropertyName != CarouselView.PositionProperty.PropertyName && e.PropertyName != CarouselView.CurrentItemProperty.PropertyName)
+                return;
             var items = carousel.ItemsSource?.Cast<object>().ToList();
             if (e.PropertyName == CarouselView.PositionProperty.PropertyName && carousel.Position >= 0 && carousel.Position < items?.Count)
                 carousel.SetValueFromRenderer(CarouselView.CurrentItemProperty, items[carousel.Position]);
