@@ -1,6 +1,6 @@
 // About program, logs, problem report, store, statistics and customer list, driven through the
-// launcher's Phone as an installer taps them (Installer helpers in LoginTests.cs). The back-office
-// stand-in lists the files it received in files.json in its data folder.
+// launcher's Phone as an installer taps them. The back-office stand-in lists the files it received
+// in files.json in its data folder.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -38,7 +38,7 @@ public class AboutStoreTests
     [Fact]
     public void About_shows_the_version_opens_the_links_the_logs_and_the_problem_page()
     {
-        using var session = Installer.Start();
+        using var session = new PhoneSession();
         var phone = session.Phone;
         PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
@@ -62,7 +62,7 @@ public class AboutStoreTests
     [Fact]
     public void Problem_page_sends_the_database_and_the_problem_report()
     {
-        using var session = Installer.Start();
+        using var session = new PhoneSession();
         var phone = session.Phone;
         PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
@@ -99,7 +99,7 @@ public class AboutStoreTests
     [Fact]
     public async Task Store_statistics_and_customers_show_the_downloaded_data()
     {
-        using var session = Installer.Start();
+        using var session = new PhoneSession();
         var phone = session.Phone;
         PhoneSession.LogIn(phone);
         phone.Tap("Synchronizacja");

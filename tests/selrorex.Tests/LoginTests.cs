@@ -17,11 +17,6 @@ namespace selrorex.Tests;
 
 static class Installer
 {
-    public static PhoneSession Start()
-    {
-        return new PhoneSession();
-    }
-
     /// <summary>The app started again on the same phone data (XDG_DATA_HOME of the running session).</summary>
     public static Phone Restart()
     {
@@ -44,7 +39,7 @@ public class LoginTests
     [Fact]
     public void Login_checks_user_and_password_and_a_restart_uses_the_stored_login()
     {
-        using var session = Installer.Start();
+        using var session = new PhoneSession();
         var phone = session.Phone;
         Assert.IsType<LoginPage>(phone.CurrentPage); // no stored user
 
@@ -97,7 +92,7 @@ public class LoginTests
         FormsLog.Listeners.Add(listener);
         try
         {
-            using var session = Installer.Start();
+            using var session = new PhoneSession();
             var phone = session.Phone;
             PhoneSession.LogIn(phone);
             Assert.Contains("[button] Wiadomości (3)", phone.Screen());
@@ -127,7 +122,7 @@ public class LoginTests
     [Fact]
     public void Settings_switch_the_base_and_log_out_and_factory_reset_empties_the_data()
     {
-        using var session = Installer.Start();
+        using var session = new PhoneSession();
         var phone = session.Phone;
         phone.Toggle("Baza testowa");
         PhoneSession.LogIn(phone);

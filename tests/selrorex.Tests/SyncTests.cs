@@ -25,8 +25,6 @@ public class SyncTests
 
     static T Get<T>() => App.GetService<T>();
 
-    static PhoneSession Start() => new();
-
     // Logs in, answers the message alert the first background check shows and opens SyncPage.
     static Phone OpenSync(PhoneSession session, string user, string password, bool offline = false)
     {
@@ -71,7 +69,7 @@ public class SyncTests
     [Fact]
     public async Task Download_saves_the_users_data_and_asks_before_overwriting_finished_sites()
     {
-        using var session = Start();
+        using var session = new PhoneSession();
         var phone = OpenSync(session, "jkowalski", "haslo1");
 
         phone.Tap("Pobierz zlecenia");
@@ -126,7 +124,7 @@ public class SyncTests
     [Fact]
     public async Task Send_posts_finished_sites_photos_first_and_keeps_what_the_server_did_not_take()
     {
-        using var session = Start();
+        using var session = new PhoneSession();
         var phone = OpenSync(session, "anowak", "haslo2");
         phone.Tap("Pobierz zlecenia");
         var objects = Get<IDataCommissionObject>();
@@ -182,7 +180,7 @@ public class SyncTests
     [Fact]
     public async Task Clear_database_asks_then_empties_tables_and_photos_and_tells_the_pages_and_SyncPage_warns_offline()
     {
-        using var session = Start();
+        using var session = new PhoneSession();
         Phone phone;
         try
         {
