@@ -38,9 +38,8 @@ public class AboutStoreTests
     [Fact]
     public void About_shows_the_version_opens_the_links_the_logs_and_the_problem_page()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn("anowak", "haslo2");
         var phone = session.Phone;
-        PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
         Assert.Contains($"Wersja: {VersionTracking.CurrentVersion} ({VersionTracking.CurrentBuild})", phone.Screen());
         phone.Tap("www.selrorex.example");
@@ -62,9 +61,8 @@ public class AboutStoreTests
     [Fact]
     public void Problem_page_sends_the_database_and_the_problem_report()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn("anowak", "haslo2");
         var phone = session.Phone;
-        PhoneSession.LogIn(phone, "anowak", "haslo2");
         phone.Tap("O programie");
         phone.Tap("Zgłoś problem");
 
@@ -99,13 +97,9 @@ public class AboutStoreTests
     [Fact]
     public async Task Store_statistics_and_customers_show_the_downloaded_data()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
-        PhoneSession.LogIn(phone);
-        phone.Tap("Synchronizacja");
-        phone.Tap("Pobierz zlecenia");
-        Assert.Contains(new ShownItem("toast", "Synchronizacja zakończona"), phone.Shown);
-        phone.Back();
+        Assert.Contains(new ShownItem("toast", "Synchronizacja zakończona"), phone.Shown); // Shown keeps the download's toast
 
         phone.Tap("Magazyn");
         var store = phone.Screen();

@@ -29,9 +29,8 @@ public class FindObjectTests
     [Fact]
     public void Choosing_a_site_found_remotely_downloads_it_and_opens_add_picture_on_it()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn();
         var phone = session.Phone;
-        PhoneSession.LogIn(phone);
         phone.Tap("Znajdź obiekt");
 
         Search(phone, "apteka");
@@ -59,9 +58,8 @@ public class FindObjectTests
     [Fact]
     public void Nothing_found_says_so_and_clearing_the_text_leaves_nothing_to_choose()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn();
         var phone = session.Phone;
-        PhoneSession.LogIn(phone);
         phone.Tap("Znajdź obiekt");
 
         Search(phone, "zzz");

@@ -92,9 +92,8 @@ public class LoginTests
         FormsLog.Listeners.Add(listener);
         try
         {
-            using var session = new PhoneSession();
+            using var session = PhoneSession.SignedIn();
             var phone = session.Phone;
-            PhoneSession.LogIn(phone);
             Assert.Contains("[button] Wiadomości (3)", phone.Screen());
 
             foreach (var (button, page) in new[] { ("Synchronizacja", typeof(SyncPage)), ("Dodaj zdjęcie", typeof(AddPicturePage)),

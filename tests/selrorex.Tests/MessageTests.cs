@@ -71,8 +71,7 @@ public class MessageTests
     [Fact]
     public void Check_at_login_counts_new_messages_plays_the_sound_and_reports_them_Sent()
     {
-        using var session = new PhoneSession();
-        PhoneSession.LogIn(session.Phone);
+        using var session = PhoneSession.SignedIn();
 
         Assert.Contains("[button] Wiadomości (3)", session.Phone.Screen());
         Assert.Contains("Odtwarzam dźwięk: 1 kanał, 8000 Hz", MessageSteps.AppLog(session));
@@ -83,9 +82,8 @@ public class MessageTests
     [Fact]
     public void List_fetches_newer_messages_reads_one_and_deletes_it_only_once_read()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn();
         var phone = session.Phone;
-        PhoneSession.LogIn(phone);
         // Opening the list fetches only what is newer than the newest stored message: 2003-2007 come
         // again, the older 2001 keeps its local status.
         var messages = (MessageDatabase)Startup.ServiceProvider.GetService<IMessageDatabase>();
@@ -126,9 +124,8 @@ public class MessageTests
     [Fact]
     public void Message_with_a_site_downloads_it_and_goes_to_it()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn();
         var phone = session.Phone;
-        PhoneSession.LogIn(phone);
         phone.Tap("Wiadomości (3)");
         phone.WaitUntil(() => phone.CurrentPage is MessageListPage page && ((MessageListViewModel)page.BindingContext).MessageItems?.Count == 3);
         phone.Select("Dodatkowy obiekt");

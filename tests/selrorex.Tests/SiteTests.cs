@@ -20,20 +20,6 @@ namespace selrorex.Tests;
 [Collection(BackOfficeCollection.Name)]
 public class SiteTests
 {
-    static PhoneSession SignedIn(bool downloadJobs = true)
-    {
-        var session = new PhoneSession();
-        var phone = session.Phone;
-        PhoneSession.LogIn(phone);
-        if (downloadJobs)
-        {
-            phone.Tap("Synchronizacja");
-            phone.Tap("Pobierz zlecenia");
-            phone.Back();
-        }
-        return session;
-    }
-
     // The app's own services, run off the main loop (their awaits must not wait for it).
     static T Run<T>(Func<Task<T>> work) => Task.Run(work).GetAwaiter().GetResult();
     static CommissionObject Site(string id) => Run(() => App.GetService<IDataCommissionObject>().GetItemAsync(id));
@@ -62,7 +48,7 @@ public class SiteTests
     [Fact]
     public void Choosing_a_site_fills_the_pickers_and_a_new_visit_starts_over_showing_the_sites_state()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
 
         phone.Tap("Dodaj zdjęcie");
@@ -110,7 +96,7 @@ public class SiteTests
     [Fact]
     public void With_no_customers_the_page_offers_synchronisation()
     {
-        using var session = SignedIn(downloadJobs: false);
+        using var session = PhoneSession.SignedIn();
         var phone = session.Phone;
 
         phone.Tap("Dodaj zdjęcie");
@@ -122,7 +108,7 @@ public class SiteTests
     [Fact]
     public void Not_mounted_with_a_refusal_and_its_remark_finishes_after_a_photo()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
 
         ChooseSite(phone, "Polmarket Sp. z o.o.", "Warszawa", "Polmarket 22", "Nie");
@@ -152,7 +138,7 @@ public class SiteTests
     [Fact]
     public void A_photo_is_stored_resized_and_upright_and_gallery_photos_are_added()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         Run(async () => { await App.GetService<ISettingDatabase>().SetValue("PHOTO_GALLERY_SAVE", true); return 0; });
 
@@ -188,7 +174,7 @@ public class SiteTests
     [Fact]
     public void A_site_opened_by_its_id_lets_another_address_select_its_site_and_offers_its_commissions_refusals()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         void Open(string search, string site)
         {
@@ -220,7 +206,7 @@ public class SiteTests
     [Fact]
     public void Assembly_counts_asks_reasons_for_shortfalls_deletes_on_request_and_confirms()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         ChooseSite(phone, "Polmarket Sp. z o.o.", "Warszawa", "Polmarket 15", "Tak");
 
@@ -259,7 +245,7 @@ public class SiteTests
     [Fact]
     public void Add_element_offers_the_missing_products_and_needs_a_quantity()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         ChooseSite(phone, "Polmarket Sp. z o.o.", "Warszawa", "Polmarket 22", "Tak");
         Assembly(phone);
@@ -290,7 +276,7 @@ public class SiteTests
     [Fact]
     public void Survey_stores_yes_no_list_and_free_text_answers_and_checks_the_mandatory_ones()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         // 4 of the 10 price strips are up, so the survey asks about the partial mounting (free text).
         Run(async () =>
@@ -341,7 +327,7 @@ public class SiteTests
     [Fact]
     public void Finish_waits_for_assembly_survey_and_photos_then_asks_and_closes_the_site()
     {
-        using var session = SignedIn();
+        using var session = PhoneSession.SignedIn(downloadJobs: true);
         var phone = session.Phone;
         ChooseSite(phone, "Polmarket Sp. z o.o.", "Warszawa", "Polmarket 22", "Tak");
         Assert.Contains("[button] Zakończ obiekt (disabled)", phone.Screen());

@@ -50,6 +50,29 @@ public sealed class PhoneSession : IDisposable
         phone.Answer(true);
     }
 
+    /// <summary>A fresh phone logged in (LogIn) and, if asked, with the user's jobs downloaded on SyncPage, back on MainPage.</summary>
+    public static PhoneSession SignedIn(string user = "jkowalski", string password = "haslo1", bool downloadJobs = false)
+    {
+        var session = new PhoneSession();
+        try
+        {
+            var phone = session.Phone;
+            LogIn(phone, user, password);
+            if (downloadJobs)
+            {
+                phone.Tap("Synchronizacja");
+                phone.Tap("Pobierz zlecenia");
+                phone.Back();
+            }
+            return session;
+        }
+        catch
+        {
+            session.Dispose(); // as the test's using would have
+            throw;
+        }
+    }
+
     public void Dispose()
     {
         // What the end of the app's process would stop: its message timer and its messenger recipients.

@@ -25,11 +25,10 @@ public class SyncTests
 
     static T Get<T>() => App.GetService<T>();
 
-    // Logs in, answers the message alert the first background check shows and opens SyncPage.
-    static Phone OpenSync(PhoneSession session, string user, string password, bool offline = false)
+    // Opens SyncPage on the signed-in phone, with the device offline if asked.
+    static Phone OpenSync(PhoneSession session, bool offline = false)
     {
         var phone = session.Phone;
-        PhoneSession.LogIn(phone, user, password);
         Environment.SetEnvironmentVariable("SELROREX_DEVICE_OFFLINE", offline ? "1" : null);
         phone.Tap("Synchronizacja");
         return phone;
@@ -69,8 +68,8 @@ public class SyncTests
     [Fact]
     public async Task Download_saves_the_users_data_and_asks_before_overwriting_finished_sites()
     {
-        using var session = new PhoneSession();
-        var phone = OpenSync(session, "jkowalski", "haslo1");
+        using var session = PhoneSession.SignedIn();
+        var phone = OpenSync(session);
 
         phone.Tap("Pobierz zlecenia");
 
@@ -124,8 +123,8 @@ public class SyncTests
     [Fact]
     public async Task Send_posts_finished_sites_photos_first_and_keeps_what_the_server_did_not_take()
     {
-        using var session = new PhoneSession();
-        var phone = OpenSync(session, "anowak", "haslo2");
+        using var session = PhoneSession.SignedIn("anowak", "haslo2");
+        var phone = OpenSync(session);
         phone.Tap("Pobierz zlecenia");
         var objects = Get<IDataCommissionObject>();
         var client = Get<IServicesClient>();
@@ -180,11 +179,11 @@ public class SyncTests
     [Fact]
     public async Task Clear_database_asks_then_empties_tables_and_photos_and_tells_the_pages_and_SyncPage_warns_offline()
     {
-        using var session = new PhoneSession();
+        using var session = PhoneSession.SignedIn();
         Phone phone;
         try
         {
-            phone = OpenSync(session, "jkowalski", "haslo1", offline: true);
+            phone = OpenSync(session, offline: true);
             Assert.Equal(("Internet", "UWAGA!" + Environment.NewLine + "Wykryto brak dostępu do Internetu."), (phone.OpenAlert.Title, phone.OpenAlert.Message));
             phone.Answer(true);
             phone.Tap("Pobierz zlecenia");
