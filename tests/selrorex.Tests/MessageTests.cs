@@ -11,7 +11,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Launcher;
-using Microsoft.Extensions.DependencyInjection;
 using selrorex.Services;
 using selrorex.ViewModels;
 using selrorex.Views;
@@ -34,7 +33,7 @@ static class MessageSteps
 
     /// <summary>Off the main loop only: the database's awaits come back to it.</summary>
     public static string LocalStatus(string messageId) =>
-        Startup.ServiceProvider.GetService<IMessageDatabase>().GetItemAsync(messageId).Result?.Status;
+        App.GetService<IMessageDatabase>().GetItemAsync(messageId).Result?.Status;
 
     /// <summary>The app's log (the file is still open for writing).</summary>
     public static string AppLog(PhoneSession session) => string.Concat(Directory.GetFiles(session.DataDir, "selrorex-*.log").Select(file =>
@@ -86,7 +85,7 @@ public class MessageTests
         var phone = session.Phone;
         // Opening the list fetches only what is newer than the newest stored message: 2003-2007 come
         // again, the older 2001 keeps its local status.
-        var messages = (MessageDatabase)Startup.ServiceProvider.GetService<IMessageDatabase>();
+        var messages = (MessageDatabase)App.GetService<IMessageDatabase>();
         messages.db.ExecuteAsync("DELETE FROM Message WHERE MessageID > ?", "2002").Wait();
         var first = messages.GetItemAsync("2001").Result;
         first.Status = "Read";
@@ -134,7 +133,7 @@ public class MessageTests
         phone.WaitUntil(() => MessageSteps.Enabled(phone, "Przejdź do obiektu"));
         Assert.Equal("Done", MessageSteps.LocalStatus("2003"));
         Assert.Equal("Done", MessageSteps.ServerStatuses(backOffice)["2003"]);
-        Assert.NotNull(Startup.ServiceProvider.GetService<IDataCommissionObject>().GetItemAsync("1006").Result);
+        Assert.NotNull(App.GetService<IDataCommissionObject>().GetItemAsync("1006").Result);
 
         phone.Tap("Przejdź do obiektu");
         phone.WaitUntil(() => phone.CurrentPage is AddPicturePage page

@@ -23,8 +23,6 @@ public class SyncTests
 
     public SyncTests(BackOfficeFixture backOffice) => this.backOffice = backOffice;
 
-    static T Get<T>() => App.GetService<T>();
-
     // Opens SyncPage on the signed-in phone, with the device offline if asked.
     static Phone OpenSync(PhoneSession session, bool offline = false)
     {
@@ -37,7 +35,7 @@ public class SyncTests
     // What the add-picture page saves when a site is finished.
     static async Task Finish(string id, int mounted, string refusal = null)
     {
-        var site = await Get<IDataCommissionObject>().GetItemAsync(id);
+        var site = await App.GetService<IDataCommissionObject>().GetItemAsync(id);
         site.IsMountedStatus = mounted;
         site.MountedDone = site.QuestionDone = mounted == 1;
         site.RefusalStatus = refusal == null ? 0 : 99;
@@ -45,7 +43,7 @@ public class SyncTests
         site.OccurredDate = DateTime.Now;
         site.Status = 4;
         site.IsDone = true;
-        await Get<IDataCommissionObject>().SaveObjectAsync(site);
+        await App.GetService<IDataCommissionObject>().SaveObjectAsync(site);
     }
 
     // A photo as TakePhoto stores it: a file in the app folder and a record carrying its bytes.
@@ -59,11 +57,11 @@ public class SyncTests
             ID = Guid.NewGuid().ToString(), CommissionObjectID = site, FullPath = path, FileName = name,
             Done = true, Status = "ToSend", Img = withFile ? Convert.ToBase64String(bytes) : null,
         };
-        await Get<IDataCommissionObject>().AddPhoto(photo);
+        await App.GetService<IDataCommissionObject>().AddPhoto(photo);
         return photo;
     }
 
-    static async Task<int> Status(string id) => (await Get<IDataCommissionObject>().GetItemAsync(id)).Status;
+    static async Task<int> Status(string id) => (await App.GetService<IDataCommissionObject>().GetItemAsync(id)).Status;
 
     [Fact]
     public async Task Download_saves_the_users_data_and_asks_before_overwriting_finished_sites()
@@ -78,20 +76,20 @@ public class SyncTests
         foreach (var line in new[] { "Pobrano 2 klientów z systemu...", "Zapisano 2 zleceń do bazy...", "Zapisano 3 Obiektów do bazy...",
                      "Zapisano 4 pozycji w magazynie do bazy...", "Zapisano 5 pozycji elementów do bazy...", "Zapisano 7 pozycji ankiety do bazy...", "Synchronizacja zakończona." })
             Assert.Contains(line, screen);
-        var objects = Get<IDataCommissionObject>();
-        var commissions = Get<IDataCommission>();
+        var objects = App.GetService<IDataCommissionObject>();
+        var commissions = App.GetService<IDataCommission>();
         Assert.Equal(new[] { "1001", "1002", "1003" }, (await objects.GetItemsAsync()).Select(o => o.CommissionObjectID).OrderBy(id => id));
-        Assert.Equal(new[] { "11", "12" }, (await Get<ICustomerDatabase>().GetItemsAsync()).Select(c => c.CustomerID).OrderBy(id => id));
+        Assert.Equal(new[] { "11", "12" }, (await App.GetService<ICustomerDatabase>().GetItemsAsync()).Select(c => c.CustomerID).OrderBy(id => id));
         Assert.NotNull(await commissions.GetItemAsync("102"));
         Assert.Null(await commissions.GetItemAsync("103"));
-        Assert.Equal(4, (await Get<IStoreDatabase>().GetItemsAsync()).Count);
+        Assert.Equal(4, (await App.GetService<IStoreDatabase>().GetItemsAsync()).Count);
         Assert.Equal(new[] { "R3", "R4" }, (await commissions.GetReasons("102")).Select(r => r.ReasonID).OrderBy(id => id));
         Assert.Equal(new[] { "F1", "F2" }, (await commissions.GetRefusals("101")).Select(r => r.RefusalID).OrderBy(id => id));
-        Assert.Equal(2, (await Get<IElementDatabase>().GetUniqueElementName("", "102")).Count);
-        var elements = await Get<IElementDatabase>().GetItemsAsync();
+        Assert.Equal(2, (await App.GetService<IElementDatabase>().GetUniqueElementName("", "102")).Count);
+        var elements = await App.GetService<IElementDatabase>().GetItemsAsync();
         Assert.Equal(5, elements.Count);
         Assert.All(elements, e => Assert.Equal(e.QTY, e.QtyMounted));
-        Assert.Equal(7, (await Get<IQuestionDatabase>().GetItemsAsync()).Count);
+        Assert.Equal(7, (await App.GetService<IQuestionDatabase>().GetItemsAsync()).Count);
 
         // A finished, unsent site: "Nie" keeps it and its photos, "Tak" downloads over them.
         await Finish("1001", 1);
@@ -114,10 +112,10 @@ public class SyncTests
         Assert.Equal("Synchronizacja przerwana", phone.OpenAlert.Message);
         phone.Answer(true);
         Assert.Equal(2, phone.Shown.Count(s => s == new ShownItem("toast", "Synchronizacja zakończona")));
-        Assert.Equal(2, (await Get<ICustomerDatabase>().GetItemsAsync()).Count);
+        Assert.Equal(2, (await App.GetService<ICustomerDatabase>().GetItemsAsync()).Count);
         Assert.Equal(3, (await objects.GetItemsAsync()).Count);
-        Assert.Equal(2, (await Get<IDataCommission>().GetRefusals("101")).Count);
-        Assert.NotNull(await Get<IDataCommission>().GetItemAsync("101"));
+        Assert.Equal(2, (await App.GetService<IDataCommission>().GetRefusals("101")).Count);
+        Assert.NotNull(await App.GetService<IDataCommission>().GetItemAsync("101"));
     }
 
     [Fact]
@@ -126,8 +124,8 @@ public class SyncTests
         using var session = PhoneSession.SignedIn("anowak", "haslo2");
         var phone = OpenSync(session);
         phone.Tap("Pobierz zlecenia");
-        var objects = Get<IDataCommissionObject>();
-        var client = Get<IServicesClient>();
+        var objects = App.GetService<IDataCommissionObject>();
+        var client = App.GetService<IServicesClient>();
 
         // Mounted without photos is held back; not mounted goes with its refusal; a site the
         // server does not know stays finished for a later run.
@@ -159,12 +157,12 @@ public class SyncTests
         // Finishing again drops the lost photo; now elements, answers and the site follow.
         lost.Done = false;
         await objects.AddPhoto(lost);
-        var element = (await Get<IElementDatabase>().GetItemsAsync("1004")).Single();
+        var element = (await App.GetService<IElementDatabase>().GetItemsAsync("1004")).Single();
         element.QtyMounted = 2;
-        await Get<IElementDatabase>().SaveAsync(element);
-        var answer = (await Get<IQuestionDatabase>().GetItemsAsync("1004", "101")).First();
+        await App.GetService<IElementDatabase>().SaveAsync(element);
+        var answer = (await App.GetService<IQuestionDatabase>().GetItemsAsync("1004", "101")).First();
         answer.Answer = "Tak";
-        await Get<IQuestionDatabase>().SaveResultAsync(answer);
+        await App.GetService<IQuestionDatabase>().SaveResultAsync(answer);
         phone.Tap("Wyślij zdjęcia");
         screen = phone.Screen();
         var order = new[] { "Przekazano zdjęć 1 z 1", "elementów do przekazania 1", "ankiet do przekazania", "Obiekt wysłany 1004" }.Select(l => screen.IndexOf(l)).ToList();
@@ -189,7 +187,7 @@ public class SyncTests
             phone.Tap("Pobierz zlecenia");
             Assert.Equal("Brak połączenia z internetem", phone.OpenAlert.Message);
             phone.Answer(true);
-            Assert.Empty(await Get<IDataCommissionObject>().GetItemsAsync());
+            Assert.Empty(await App.GetService<IDataCommissionObject>().GetItemsAsync());
         }
         finally
         {
@@ -206,7 +204,7 @@ public class SyncTests
             phone.Tap("Wyczyść bazę danych");
             Assert.Equal("Czy na pewno usunąć wszystkie dane z bazy danych?", phone.OpenAlert.Message);
             phone.Answer(false);
-            Assert.Equal(3, (await Get<IDataCommissionObject>().GetItemsAsync()).Count);
+            Assert.Equal(3, (await App.GetService<IDataCommissionObject>().GetItemsAsync()).Count);
             Assert.True(File.Exists(photo.FullPath));
             Assert.Null(cleared);
 
@@ -218,13 +216,13 @@ public class SyncTests
             WeakReferenceMessenger.Default.Unregister<ClearedDatabaseMessage>(recipient);
         }
         Assert.Equal("ClearDatabase", cleared);
-        Assert.Empty(await Get<IDataCommissionObject>().GetItemsAsync());
-        Assert.Empty(await Get<IDataCommissionObject>().GetAllPhotos());
-        Assert.Empty(await Get<ICustomerDatabase>().GetItemsAsync());
-        Assert.Empty(await Get<IStoreDatabase>().GetItemsAsync());
-        Assert.Empty(await Get<IElementDatabase>().GetItemsAsync());
-        Assert.Empty(await Get<IQuestionDatabase>().GetItemsAsync());
-        Assert.Null(await Get<IDataCommission>().GetItemAsync("101"));
+        Assert.Empty(await App.GetService<IDataCommissionObject>().GetItemsAsync());
+        Assert.Empty(await App.GetService<IDataCommissionObject>().GetAllPhotos());
+        Assert.Empty(await App.GetService<ICustomerDatabase>().GetItemsAsync());
+        Assert.Empty(await App.GetService<IStoreDatabase>().GetItemsAsync());
+        Assert.Empty(await App.GetService<IElementDatabase>().GetItemsAsync());
+        Assert.Empty(await App.GetService<IQuestionDatabase>().GetItemsAsync());
+        Assert.Null(await App.GetService<IDataCommission>().GetItemAsync("101"));
         Assert.Empty(Directory.GetFiles(FileSystem.AppDataDirectory, "*.jpg"));
     }
 }
