@@ -108,7 +108,7 @@ public class LoginTests
                 phone.Back();
                 Assert.IsType<MainPage>(phone.CurrentPage);
             }
-            Assert.DoesNotContain(phone.Shown, s => s.Kind == "error");
+            PhoneSession.NoErrors(phone);
             lock (bindingErrors)
                 Assert.Empty(bindingErrors);
         }

@@ -43,8 +43,6 @@ public class SiteTests
 
     static void Assembly(Phone phone) => phone.Tap(Line(phone, "[image button]"));
 
-    static void NoErrors(Phone phone) => Assert.DoesNotContain(phone.Shown, item => item.Kind == "error");
-
     [Fact]
     public void Choosing_a_site_fills_the_pickers_and_a_new_visit_starts_over_showing_the_sites_state()
     {
@@ -90,7 +88,7 @@ public class SiteTests
         Assert.Contains("[picker] Zamontowano: Nie (", screen);
         Assert.Contains("[picker] Powód odmowy: Odmowa właściciela (", screen);
         Assert.Contains("Dodaj zdjęcie (1)", screen);
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -132,7 +130,7 @@ public class SiteTests
         var site = Site("1002");
         Assert.Equal((4, true, 2, "F2", "Kierownik nieobecny"), (site.Status, site.IsDone, site.IsMountedStatus, site.RefusalID, site.RefusalRemarks));
         Assert.False(Directory.Exists(Path.Combine(session.DataDir, "Gallery")), "PHOTO_GALLERY_SAVE is False in the seed");
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -168,7 +166,7 @@ public class SiteTests
         try { phone.Tap("Zrób zdjęcie"); }
         finally { Environment.SetEnvironmentVariable("SELROREX_CAMERA_NO_EXIF", null); }
         Assert.Contains("Dodaj zdjęcie (4)", phone.Screen());
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -200,7 +198,7 @@ public class SiteTests
         Open("Kraków", "Bistro Rynek");
         phone.Pick("Zamontowano", "Nie");
         Assert.Contains("[picker] Powód odmowy: - (Odmowa właściciela | Inny powód)", phone.Screen());
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -239,7 +237,7 @@ public class SiteTests
         Assert.True(Site("1001").MountedDone);
         var element = Assert.Single(Run(() => App.GetService<IElementDatabase>().GetItemsAsync("1001")));
         Assert.Equal((501, 1, "R1", true), (element.ElementID, element.QtyMounted, element.ReasonID, element.IsMounted));
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -270,7 +268,7 @@ public class SiteTests
         Assert.Contains("[picker] Powód: - (Brak miejsca | Brak zgody kierownika)", screen);
         var added = Run(() => App.GetService<IElementDatabase>().GetItemsAsync("1002")).Single(e => e.ElementID == 502);
         Assert.Equal(("101", 3, true), (added.CommissionId, added.QTY, added.NewElement));
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -321,7 +319,7 @@ public class SiteTests
         var answers = Run(() => App.GetService<IQuestionDatabase>().GetResultsAsync("1001"));
         Assert.Equal(new[] { "TAK", "Uszkodzone", "Trzy listwy", "NIE" }, answers.OrderBy(a => a.CommissionQuestionID).Select(a => a.Answer));
         Assert.All(answers, a => Assert.True(a.IsAnswered));
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 
     [Fact]
@@ -357,6 +355,6 @@ public class SiteTests
         Assert.True(DateTime.Now - site.OccurredDate < TimeSpan.FromMinutes(5));
         ChooseSite(phone, "Polmarket Sp. z o.o.", "Warszawa");
         Assert.Contains("[picker] Obiekt: Polmarket 15 (Polmarket 15)", phone.Screen());
-        NoErrors(phone);
+        PhoneSession.NoErrors(phone);
     }
 }

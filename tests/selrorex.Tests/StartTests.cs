@@ -50,6 +50,9 @@ public sealed class PhoneSession : IDisposable
         phone.Answer(true);
     }
 
+    /// <summary>Nothing the app showed was an error.</summary>
+    public static void NoErrors(Phone phone) => Assert.DoesNotContain(phone.Shown, item => item.Kind == "error");
+
     /// <summary>A fresh phone logged in (LogIn) and, if asked, with the user's jobs downloaded on SyncPage, back on MainPage.</summary>
     public static PhoneSession SignedIn(string user = "jkowalski", string password = "haslo1", bool downloadJobs = false)
     {
