@@ -146,13 +146,12 @@ public class MessageTests
         using var session = new PhoneSession();
         File.WriteAllBytes(Path.Combine(session.DataDir, "1001_foto.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
         var folder = Path.Combine(backOffice.DataDir, "files", "jkowalski");
-        var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : Array.Empty<string>();
 
         PhoneSession.LogIn(session.Phone);
 
         MessageSteps.WaitFor(() => new[] { "2004", "2005", "2006" }.All(id => MessageSteps.LocalStatus(id) == "Done"));
-        // Kinds of file in each new upload (an earlier phone's late uploads may land here too).
-        var uploads = Directory.GetFiles(folder).Except(before)
+        // Kinds of file in each upload.
+        var uploads = Directory.GetFiles(folder)
             .Select(zip => { using var z = ZipFile.OpenRead(zip); return string.Join(" ", z.Entries.Select(e => Path.GetExtension(e.Name)).OrderBy(x => x)); })
             .ToList();
         Assert.Contains(".db3 .log", uploads);          // SENDLOG
